@@ -125,8 +125,8 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
                             }
                             else if (item.StartTime < timeSlice.EndTime && item.StartTime >= timeSlice.StartTime)
                             {
-                                item.StartTime = timeSlice.StartTime;
                                 item.Duration += item.StartTime - timeSlice.StartTime;
+                                item.StartTime = timeSlice.StartTime;
 
                             }
                             else
