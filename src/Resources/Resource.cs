@@ -1,5 +1,4 @@
 using System;
-using Telbezo.Palplus.PalPlusObjects;
 using Telbezo.Palplus.SampleLibrary.TimingInformation;
 using NLog;
 

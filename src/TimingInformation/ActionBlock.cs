@@ -8,8 +8,6 @@ using System.ComponentModel;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using Telbezo.Palplus.Base.Exceptions;
-using Telbezo.Palplus.SampleLibrary.Actions;
-using Telbezo.Palplus.SampleLibrary.ActionParams;
 using Telbezo.Palplus.SampleLibrary.Resources;
 using Telbezo.Palplus.Base;
 

@@ -44,6 +44,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
     public void Dispose()
     {
       // Clear raises JobListChanged only if jobs were present.
+      GetAppliedResources().ClearAllocations();
       foreach (var job in jobs)
         job.Dispose();
       Clear();
@@ -365,6 +366,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
       lock (syncObject)
       {
         jobs.RemoveRange(startIndex, count);
+        UpdateActionBlocks(null, CollectionChangeAction.Refresh);
       }
     }
 
@@ -708,7 +710,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
         foreach (var actionBlock in job.ActionBlocks)
         {
           // Each resource is listed once, using the resource's own equality.
-          if (!resources.Contains(actionBlock.AssignedResource))
+          if (actionBlock.AssignedResource != null && !resources.Contains(actionBlock.AssignedResource))
             resources.Add(actionBlock.AssignedResource);
         }
       }

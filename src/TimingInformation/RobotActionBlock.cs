@@ -1,7 +1,6 @@
 namespace Telbezo.Palplus.SampleLibrary.TimingInformation
 {
     using NLog;
-    using Telbezo.Palplus.SampleLibrary.Actions;
     using Telbezo.Palplus.Base;
     using Telbezo.Palplus.Base.Exceptions;
 

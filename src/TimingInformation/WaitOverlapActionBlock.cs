@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 
 using Telbezo.Palplus.Base.Exceptions;
-using Telbezo.Palplus.PalPlusObjects.Enums;
 
 namespace Telbezo.Palplus.SampleLibrary.TimingInformation
 {
