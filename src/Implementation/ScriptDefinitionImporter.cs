@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -40,7 +39,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
                 {
                     // The same builder is filled as an ISampleBuilder and returned as an
                     // IJobBuilder.
-                    var builder = new ScriptDefinition.SampleBuilder();
+                    var builder = new SampleDescription();
                     var resources = new Dictionary<string, string>();
                     var xmlDocument = Read(builder, resources, textReader);
 
