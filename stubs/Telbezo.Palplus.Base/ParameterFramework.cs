@@ -62,7 +62,7 @@ namespace Telbezo.Palplus.Base.ParameterFramework
         string Name { get; }
         IParameterDescription ParameterDescription { get; }
         object Value { get; set; }
-        /// <summary>The value with the description's unit, or null for a parameter without unit.</summary>
+        /// <summary>The value (kept in SI) as a quantity in the SI unit, or null without a unit.</summary>
         Quantity QuantityValue { get; }
     }
 
@@ -162,7 +162,7 @@ namespace Telbezo.Palplus.Base.ParameterFramework
         }
     }
 
-    /// <summary>A parameter value of type T with its description.</summary>
+    /// <summary>A parameter value of type T with its description; a value with a unit is kept in SI.</summary>
     public class Parameter<T> : IParameter where T : IComparable<T>, IEquatable<T>
     {
         private T value;
@@ -196,7 +196,7 @@ namespace Telbezo.Palplus.Base.ParameterFramework
             {
                 var quantity = value as Quantity;
                 if (quantity != null && ParameterDescription.HasUnit && typeof(T) == typeof(double))
-                    TypedValue = (T)(object)ParameterDescription.Unit.FromSI(quantity.ValueSI);
+                    TypedValue = (T)(object)quantity.ValueSI;
                 else if (value is T || value == null)
                     TypedValue = (T)value;
                 else
@@ -210,7 +210,7 @@ namespace Telbezo.Palplus.Base.ParameterFramework
             {
                 if (!ParameterDescription.HasUnit)
                     return null;
-                return new Quantity(Convert.ToDouble(value, CultureInfo.InvariantCulture), ParameterDescription.Unit);
+                return new Quantity(Convert.ToDouble(value, CultureInfo.InvariantCulture), ParameterDescription.Unit.SIUnit);
             }
         }
     }
