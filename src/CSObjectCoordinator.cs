@@ -44,9 +44,9 @@ namespace Telbezo.Palplus.SampleLibrary
         #region Private and protected methods
 
         /// <summary>
-        /// Caches per role name. The role is recorded before the lookup, so a repeated call with
-        /// the same role returns at once, even if the earlier lookup threw. On the first call with
-        /// a null role it also returns at once, leaving both references null.
+        /// Caches per role name. The role is recorded after a successful lookup, so a repeated call
+        /// with the same role returns at once, even if the signal checks below threw. On the first
+        /// call with a null role it also returns at once, leaving both references null.
         /// </summary>
         void Initialize(string roleName)
         {
@@ -54,7 +54,6 @@ namespace Telbezo.Palplus.SampleLibrary
             {
                 return;
             }
-            initializedForRoleName = roleName;
 
             // For a null or empty role, any references from an earlier role are kept.
             if (!String.IsNullOrEmpty(roleName))
@@ -63,6 +62,7 @@ namespace Telbezo.Palplus.SampleLibrary
                 readySignalReference = csMachineObject.Ready.Value;
                 injectedSignalReference = csMachineObject.Injected.Value;
             }
+            initializedForRoleName = roleName;
 
             if (readySignalReference == null)
             {
