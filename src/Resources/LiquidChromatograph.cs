@@ -7,7 +7,6 @@ using Telbezo.Palplus.PalPlusObjects;
 using Telbezo.Palplus.PalPlusObjects.Activities;
 using Telbezo.Palplus.PalPlusObjects.MachineObjects;
 using Telbezo.Palplus.Resources;
-using Telbezo.Palplus.Resources.Enums;
 
 namespace Telbezo.Palplus.SampleLibrary.Resources
 {
