@@ -1,6 +1,7 @@
 // Stand-in for the machine itself (robot, tools, trays and vials, incubator, chromatographs, data
 // system) and its data, execution and status services: one plain in-memory machine configured by
-// Machine.json (embedded in the library). Running an activity records it in the journal and
+// Machine.json (embedded in the library), where values with a unit are given in that unit and
+// kept in SI, as parameters keep them. Running an activity records it in the journal and
 // applies its plain effect (SetSignal switches the signal on); waits return at once. A caller can
 // set signals and values and make a named activity fail, for the error paths.
 using System;
@@ -329,9 +330,19 @@ namespace Telbezo.Palplus.Local.Api
                     foreach (var value in values.EnumerateObject())
                     {
                         var parameter = MachineObjectHelper.GetParameterAndThrowExceptionIfNotAvailable(value.Name, machineObject);
-                        parameter.Value = parameter.ParameterDescription.ValueType == typeof(MachineObjectReference)
-                            ? FindByName(value.Value.GetString()).GetReference()
-                            : ReadValue(value.Value);
+                        var description = parameter.ParameterDescription;
+                        if (description.ValueType == typeof(MachineObjectReference))
+                        {
+                            parameter.Value = FindByName(value.Value.GetString()).GetReference();
+                        }
+                        else if (description.HasUnit)
+                        {
+                            parameter.Value = new Quantity(value.Value.GetDouble(), description.Unit);
+                        }
+                        else
+                        {
+                            parameter.Value = ReadValue(value.Value);
+                        }
                     }
                 }
             }
@@ -409,7 +420,7 @@ namespace Telbezo.Palplus.Local.Api
             if (spec.TryGetProperty("default", out item))
             {
                 description.HasDefault = true;
-                description.Default = read(item);
+                description.Default = description.HasUnit ? (T)(object)description.Unit.ToSI(item.GetDouble()) : read(item);
             }
             if (spec.TryGetProperty("options", out item))
             {
