@@ -17,6 +17,7 @@ using Telbezo.Palplus.SampleLibrary.Resources;
 using Telbezo.Palplus.SampleLibrary.TimingInformation;
 using Telbezo.Palplus.SampleLibrary.Visitors;
 using Telbezo.Palplus.Resources;
+using Range = Telbezo.Palplus.SampleLibrary.AbstractSyntaxTree.Range;
 using Type = Telbezo.Palplus.SampleLibrary.AbstractSyntaxTree.Type;
 
 namespace Telbezo.Palplus.SampleLibrary.Execution
