@@ -117,12 +117,7 @@ namespace Telbezo.Palplus.SampleLibrary.AbstractSyntaxTree
             }
             Identifier name = this.ParseIdentifier();
             this.Expect(";");
-            VariableStructure variables = null;
-            Position variablesStart = this.Start();
-            if (this.Accept("var"))
-            {
-                variables = this.End(new VariableStructure { VariableDeclarationGroups = this.ParseList(this.IsIdentifier, this.ParseVariableDeclarationGroup, true) }, variablesStart);
-            }
+            VariableStructure variables = this.ParseSection("var", () => new VariableStructure { VariableDeclarationGroups = this.ParseVariableDeclarationGroups() });
             bodyStart = this.Start();
             this.Expect("begin");
             Position callStart = this.Start();
@@ -138,32 +133,28 @@ namespace Telbezo.Palplus.SampleLibrary.AbstractSyntaxTree
         private DeclarationSection ParseDeclarations()
         {
             Position start = this.Start();
-            var section = new DeclarationSection();
-            Position partStart = this.Start();
-            if (this.Accept("const"))
+            var section = new DeclarationSection
             {
-                section.ConstantDeclarationSection = this.End(new ConstantDeclarationSection { ConstantDeclarations = this.ParseList(this.IsIdentifier, this.ParseConstantDeclaration, true) }, partStart);
-            }
-            if (this.Accept("type"))
-            {
-                section.TypeDeclarations = this.ParseList(this.IsIdentifier, this.ParseTypeDeclaration, true);
-            }
-            partStart = this.Start();
-            if (this.Accept("var"))
-            {
-                section.VariableDeclarationSection = this.End(new VariableDeclarationSection { VariableDeclarationGroups = this.ParseList(this.IsIdentifier, this.ParseVariableDeclarationGroup, true) }, partStart);
-            }
-            partStart = this.Start();
-            if (this.Accept("scheduler"))
-            {
-                section.SchedulerDeclarationSection = this.End(new SchedulerDeclarationSection { SchedulerDeclarations = this.ParseList(this.IsIdentifier, this.ParseSchedulerDeclaration, true) }, partStart);
-            }
-            partStart = this.Start();
+                ConstantDeclarationSection = this.ParseSection("const", () => new ConstantDeclarationSection { ConstantDeclarations = this.ParseList(this.IsIdentifier, this.ParseConstantDeclaration, true) }),
+                TypeDeclarations = this.ParseSection("type", () => this.ParseList(this.IsIdentifier, this.ParseTypeDeclaration, true)),
+                VariableDeclarationSection = this.ParseSection("var", () => new VariableDeclarationSection { VariableDeclarationGroups = this.ParseVariableDeclarationGroups() }),
+                SchedulerDeclarationSection = this.ParseSection("scheduler", () => new SchedulerDeclarationSection { SchedulerDeclarations = this.ParseList(this.IsIdentifier, this.ParseSchedulerDeclaration, true) })
+            };
+            Position proceduresStart = this.Start();
             if (this.IsProcedureStart())
             {
-                section.ProcedureDeclarationSection = this.End(new ProcedureDeclarationSection { ProcedureDeclarations = this.ParseList(this.IsProcedureStart, this.ParseProcedureDeclaration) }, partStart);
+                section.ProcedureDeclarationSection = this.End(new ProcedureDeclarationSection { ProcedureDeclarations = this.ParseList(this.IsProcedureStart, this.ParseProcedureDeclaration) }, proceduresStart);
             }
             return this.consumed == start.Count ? null : this.End(section, start);
+        }
+
+        /// <summary>
+        /// The part after the keyword, or null when the keyword is not there.
+        /// </summary>
+        private T ParseSection<T>(string keyword, Func<T> parse) where T : Node
+        {
+            Position start = this.Start();
+            return this.Accept(keyword) ? this.End(parse(), start) : null;
         }
 
         private ConstantDeclaration ParseConstantDeclaration()
@@ -186,6 +177,11 @@ namespace Telbezo.Palplus.SampleLibrary.AbstractSyntaxTree
             this.Expect("=");
             declaration.TypeDenoter = this.ParseTypeDenoter();
             return this.EndBeforeSemicolon(declaration, start);
+        }
+
+        private ListNode<VariableDeclarationGroup> ParseVariableDeclarationGroups()
+        {
+            return this.ParseList(this.IsIdentifier, this.ParseVariableDeclarationGroup, true);
         }
 
         private VariableDeclarationGroup ParseVariableDeclarationGroup()

@@ -78,9 +78,7 @@ namespace Telbezo.Palplus.SampleLibrary.Visitors
 
         public object VisitVariableStructure(VariableStructure variableStructure, object argument)
         {
-            this.Line("var");
-            this.Block(variableStructure.VariableDeclarationGroups);
-            return null;
+            return this.Section("var", variableStructure.VariableDeclarationGroups);
         }
 
         /// <summary>
@@ -162,9 +160,7 @@ namespace Telbezo.Palplus.SampleLibrary.Visitors
 
         public object VisitConstantDeclarationSection(ConstantDeclarationSection declaration, object argument)
         {
-            this.Line("const");
-            this.Block(declaration.ConstantDeclarations);
-            return null;
+            return this.Section("const", declaration.ConstantDeclarations);
         }
 
         public object VisitConstantDeclaration(ConstantDeclaration declaration, object argument)
@@ -175,9 +171,7 @@ namespace Telbezo.Palplus.SampleLibrary.Visitors
 
         public object VisitVariableDeclarationSection(VariableDeclarationSection declaration, object argument)
         {
-            this.Line("var");
-            this.Block(declaration.VariableDeclarationGroups);
-            return null;
+            return this.Section("var", declaration.VariableDeclarationGroups);
         }
 
         public object VisitVariableDeclarationGroup(VariableDeclarationGroup declaration, object argument)
@@ -198,8 +192,7 @@ namespace Telbezo.Palplus.SampleLibrary.Visitors
             this.Print(declaration.ConstantDeclarationSection);
             if (declaration.TypeDeclarations != null)
             {
-                this.Line("type");
-                this.Block(declaration.TypeDeclarations);
+                this.Section("type", declaration.TypeDeclarations);
             }
             this.Print(declaration.VariableDeclarationSection, declaration.SchedulerDeclarationSection,
                        declaration.ProcedureDeclarationSection);
@@ -214,9 +207,7 @@ namespace Telbezo.Palplus.SampleLibrary.Visitors
 
         public object VisitSchedulerDeclarationSection(SchedulerDeclarationSection declaration, object argument)
         {
-            this.Line("scheduler");
-            this.Block(declaration.SchedulerDeclarations);
-            return null;
+            return this.Section("scheduler", declaration.SchedulerDeclarations);
         }
 
         public object VisitDeclaration(VariableDeclaration declaration, object argument)
@@ -512,6 +503,16 @@ namespace Telbezo.Palplus.SampleLibrary.Visitors
         private void Indent()
         {
             this.writer.Write(new string(' ', 4 * this.indentation));
+        }
+
+        /// <summary>
+        /// The keyword on its own line, then the list one level deeper.
+        /// </summary>
+        private object Section(string keyword, Node list)
+        {
+            this.Line(keyword);
+            this.Block(list);
+            return null;
         }
 
         private void Block(Node list)
