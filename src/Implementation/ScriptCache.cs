@@ -2,7 +2,6 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
 {
     using System;
     using System.Collections.Generic;
-    using Telbezo.Palplus.SampleLibrary.Implementation.Common.Base;
 
     /// <summary>
     /// Implements a thread safe cache for parsed scripts.
