@@ -14,6 +14,8 @@ namespace Telbezo.Palplus.SampleLibrary
         T CreateActivity<T>() where T : ActivityData;
         void EmitStatusMessage(StatusMessage statusMessage);
         void EmitStatusMessage(string key, string clientId, ILogger executionLogger, params object[] arguments);
+        /// <summary>Opens the activity session a sample's activities run in.</summary>
+        IActivitySession BeginActivitySession(string clientId, RobotResources resources, string name);
         IActivityResultData ExecuteActivity(IActivitySession activitySession, IActivityData activity);
         void ExecuteActivityAsync(IActivitySession activitySession, IActivityData activity);
         IActivityDescriptionData GetActivityDescription(string activityName);

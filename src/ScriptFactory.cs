@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using Telbezo.Palplus.Base.Units;
+using Telbezo.Palplus.SampleLibrary.Implementation;
 
 namespace Telbezo.Palplus.SampleLibrary
 {
@@ -10,6 +11,12 @@ namespace Telbezo.Palplus.SampleLibrary
     /// </summary>
     public static class ScriptFactory
     {
+        /// <summary>A procedure module of the given name around a script body.</summary>
+        public static IProcedure CreateModule(string moduleName, string script)
+        {
+            return new ModuleScript(moduleName, script);
+        }
+
         /// <summary>
         /// The text of a script value: numbers in invariant culture, quantities as value and unit.
         /// </summary>

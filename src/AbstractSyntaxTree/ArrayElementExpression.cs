@@ -1,3 +1,4 @@
+using Telbezo.Palplus.PalPlusApi;
 using Telbezo.Palplus.SampleLibrary.Visitors;
 
 namespace Telbezo.Palplus.SampleLibrary.AbstractSyntaxTree
@@ -18,6 +19,8 @@ namespace Telbezo.Palplus.SampleLibrary.AbstractSyntaxTree
         /// The declaration the identifier is bound to (set by validation).
         /// </summary>
         public StorageLocationDeclaration ArrayDeclaration { get; set; }
+
+        public IMachineObjectData ValidVolatileVialParent { get; set; }
 
         public override object Visit(IVisitor visitor, object argument)
         {

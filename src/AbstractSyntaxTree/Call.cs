@@ -1,3 +1,4 @@
+using Telbezo.Palplus.PalPlusApi;
 using System.Linq;
 using Telbezo.Palplus.SampleLibrary.Visitors;
 
@@ -30,6 +31,8 @@ namespace Telbezo.Palplus.SampleLibrary.AbstractSyntaxTree
         public object ReturnValue { get; set; }
 
         public string ReturnDataType { get; set; }
+
+        public IActivityDescriptionData ActivityDescription { get; set; }
 
         /// <summary>
         /// The argument for the named parameter, or null.

@@ -1,3 +1,4 @@
+using Telbezo.Palplus.PalPlusApi;
 using Telbezo.Palplus.Base.ParameterFramework;
 using Telbezo.Palplus.SampleLibrary.Visitors;
 
@@ -16,6 +17,8 @@ namespace Telbezo.Palplus.SampleLibrary.AbstractSyntaxTree
         public bool IsObjectParameter { get; set; }
 
         public IParameterDescription ObjectParameterDescription { get; set; }
+
+        public IMachineObjectData ObjectData { get; set; }
 
         public override object Visit(IVisitor visitor, object argument)
         {

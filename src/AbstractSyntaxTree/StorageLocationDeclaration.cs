@@ -1,3 +1,4 @@
+using Telbezo.Palplus.SampleLibrary.Implementation;
 namespace Telbezo.Palplus.SampleLibrary.AbstractSyntaxTree
 {
     /// <summary>
@@ -15,6 +16,8 @@ namespace Telbezo.Palplus.SampleLibrary.AbstractSyntaxTree
         public TypeDenoter TypeDenoter { get; set; }
 
         public object Value { get; set; }
+
+        public IScriptParameterDescription Description { get; set; }
 
         /// <summary>
         /// The name the environment knows the value by; the declared name until set.

@@ -6,7 +6,6 @@ using System.Text;
 using System.Resources;
 using NLog;
 using Telbezo.Palplus.Base;
-using Telbezo.Palplus.Base.ActivityFramework;
 using Telbezo.Palplus.Base.Exceptions;
 using Telbezo.Palplus.Base.Mathematics;
 using Telbezo.Palplus.Base.ParameterFramework;

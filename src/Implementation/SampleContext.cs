@@ -1,18 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Telbezo.Palplus.Api.Events;
 using Telbezo.Palplus.Api.Mlp;
-using Telbezo.Palplus.Api.Objects;
 using Telbezo.Palplus.Base;
 using Telbezo.Palplus.Base.Common;
-using Telbezo.Palplus.Base.StateMachine;
 using Telbezo.Palplus.Resources;
 using Telbezo.Palplus.SampleLibrary.Api;
-using Telbezo.Palplus.SampleLibrary.Common.NLog;
 using Telbezo.Palplus.SampleLibrary.Implementation.ErrorReactionStrategies;
 using Telbezo.Palplus.SampleLibrary.Visitors;
-using Telbezo.Palplus.Services.Notification.Api;
 using SampleState = Telbezo.Palplus.Api.Mlp.SampleState;
 
 namespace Telbezo.Palplus.SampleLibrary.Implementation

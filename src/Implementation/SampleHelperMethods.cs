@@ -1,8 +1,5 @@
 using Telbezo.Palplus.Api.Mlp;
 using Telbezo.Palplus.Local.Api;
-using Telbezo.Palplus.SampleLibrary.Common;
-using Telbezo.Palplus.SampleLibrary.Common.NLog;
-using Telbezo.Palplus.SampleLibrary.Implementation.Resources;
 using Telbezo.Palplus.SampleLibrary.Visitors;
 
 namespace Telbezo.Palplus.SampleLibrary.Implementation

@@ -1,0 +1,7 @@
+namespace Telbezo.Palplus.SampleLibrary.Implementation
+{
+    /// <summary>A procedure module's script.</summary>
+    public interface IPalProcedure : IPalScript
+    {
+    }
+}

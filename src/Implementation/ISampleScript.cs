@@ -1,0 +1,9 @@
+using System;
+
+namespace Telbezo.Palplus.SampleLibrary.Implementation
+{
+    /// <summary>A sample's script.</summary>
+    public interface ISampleScript : IPalScript, IDisposable
+    {
+    }
+}

@@ -1,0 +1,61 @@
+using System;
+using Telbezo.Palplus.Base;
+using Telbezo.Palplus.Base.Exceptions;
+using Telbezo.Palplus.SampleLibrary.Execution;
+
+namespace Telbezo.Palplus.SampleLibrary.Implementation
+{
+    /// <summary>
+    /// Runs a parsed sample on the calling thread: binds its environment to the machine, takes it
+    /// to Running, runs the script and ends in Done, Error or Aborted.
+    /// </summary>
+    internal class SampleExecutionStrategySynchronous : SampleExecutionStrategy
+    {
+        public override void Run(ISample sample)
+        {
+            var context = (SampleContext)sample.Context;
+            var environment = context.Environment;
+            var script = ((Sample)sample).Script;
+
+            environment.MachineAccess = context.MachineLayerAccess;
+            environment.ExecutionLogger = context.ExecutionLogger;
+            environment.ClientId = context.ClientId;
+            environment.ErrorReactionStrategy = context.GetErrorReactionStrategy();
+            context.ExecutionStartTime = DateTime.Now;
+
+            using (environment.ActivitySession = context.MachineLayerAccess.BeginActivitySession(context.ClientId, RobotResources.Robot, "Sample." + sample.SampleId))
+            {
+                sample.Status.Execute();
+                try
+                {
+                    script.ParsedScript.SyntaxTree.Root.Visit(new ExecutorVisitor(environment, context), null);
+                    context.ExecutionEndTime = DateTime.Now;
+                    sample.Status.EndExecution();
+                }
+                catch (PalAbortActivityException exception)
+                {
+                    logger.Info("Sample {0} aborted: {1}", sample.SampleId, exception.Message);
+                    context.ExecutionEndTime = DateTime.Now;
+                    sample.Status.Abort();
+                }
+                catch (PalException exception)
+                {
+                    logger.Info("Sample {0} failed: {1}", sample.SampleId, exception.Message);
+                    context.ExecutionLogger.Error("Sample execution failed", exception);
+                    context.ExecutionEndTime = DateTime.Now;
+                    sample.Status.ExecutionTimeError();
+                }
+            }
+        }
+
+        public override void RunAsync(ISample sample, AsyncCallback onActionBlockFinishedCallback)
+        {
+            throw new NotSupportedException("The synchronous strategy runs with Run only.");
+        }
+
+        public override void Abort()
+        {
+            // The run sees the abort request at its next activity.
+        }
+    }
+}
