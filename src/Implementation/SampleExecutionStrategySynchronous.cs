@@ -15,13 +15,14 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
         {
             var context = (SampleContext)sample.Context;
             var environment = context.Environment;
-            var script = ((Sample)sample).Script;
+            var script = (SampleScript)((Sample)sample).Script;
 
             environment.MachineAccess = context.MachineLayerAccess;
             environment.ExecutionLogger = context.ExecutionLogger;
             environment.ClientId = context.ClientId;
             environment.ErrorReactionStrategy = context.GetErrorReactionStrategy();
             context.ExecutionStartTime = DateTime.Now;
+            ScriptParameterBinder.Bind(script, context);
 
             using (environment.ActivitySession = context.MachineLayerAccess.BeginActivitySession(context.ClientId, RobotResources.Robot, "Sample." + sample.SampleId))
             {
