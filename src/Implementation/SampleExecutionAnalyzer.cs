@@ -5,8 +5,6 @@ using NLog;
 using System.Globalization;
 using Telbezo.Palplus.PalPlusApi;
 using Telbezo.Palplus.Base.ParameterFramework;
-using Telbezo.Palplus.PalPlusObjects.Universal;
-using Telbezo.Palplus.PalPlusApi.Files;
 using Telbezo.Palplus.Base;
 using Telbezo.Palplus.SampleLibrary.TimingInformation;
 
