@@ -539,7 +539,7 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
             {
                 return true;
             }
-            return sampleContext.GetErrorReactionStrategy().FakeInjectionController.DoFakeInjectionAtAppropriateTime(Environment.Job.AssociatedSample.Context);
+            return sampleContext.GetErrorReactionStrategy().FakeInjectionController.DoFakeInjectionAtAppropriateTime(sampleContext);
         }
         
         /// <summary>

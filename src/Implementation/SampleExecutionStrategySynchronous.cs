@@ -30,6 +30,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
                 try
                 {
                     script.ParsedScript.SyntaxTree.Root.Visit(new ExecutorVisitor(environment, context), null);
+                    ThrowFakeInjectedError(context);
                     context.ExecutionEndTime = DateTime.Now;
                     sample.Status.EndExecution();
                 }
@@ -47,6 +48,22 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
                     sample.Status.ExecutionTimeError();
                 }
             }
+        }
+
+        /// <summary>
+        /// A run whose failed activity was marked for a fake injection and that made no further
+        /// call gets the fake injection at its end, and then fails with the error.
+        /// </summary>
+        private static void ThrowFakeInjectedError(SampleContext context)
+        {
+            var exception = context.Environment.OccurredException as PalException;
+            if (exception == null || !context.IsMarkedForFakeInjection || context.FakeInjectionPerformed)
+            {
+                return;
+            }
+
+            context.GetErrorReactionStrategy().FakeInjectionController.DoFakeInjectionAtAppropriateTime(context);
+            throw exception;
         }
 
         public override void RunAsync(ISample sample, AsyncCallback onActionBlockFinishedCallback)
