@@ -474,7 +474,7 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
 
         protected override void DoVisitInvoke(Call call, object statement)
         {
-            Argument activityArg = call.Arguments.List.First(arg => arg.ParameterName.String == "activity");
+            Argument activityArg = call.Arguments.List.FirstOrDefault(arg => arg.ParameterName.String == "activity");
 
             if (activityArg == null)
             {
@@ -537,7 +537,7 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
             else
             {
                 activityExpression.Call.ActivityDescription = Environment.MachineAccess.GetActivityDescription(activityExpression.Call.Identifier.Token.String, true);
-                if (call.ActivityDescription == null)
+                if (activityExpression.Call.ActivityDescription == null)
                 {
                     throw new PalInvalidOperationException(string.Format("Unavailable activity '{0}' in Invoke.", activityExpression.Call.Identifier.Token.String));
                 }

@@ -55,8 +55,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
 
         /// <summary>
         /// Without a signal, DueTime becomes now plus Time in seconds, e.g. 10 gives now + 10 s.
-        /// With a signal, DueTime is left unchanged, so the call is due on the signal unless a
-        /// caller sets DueTime.
+        /// With a signal, DueTime becomes the signal's time plus Time.
         /// </summary>
         public void Register(ISignalEventPublisher signalEventPublisher)
         {
@@ -73,6 +72,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
                     {
                         if (args.SignalEvent.ObjectId == this.TriggerSignal.ObjectId)
                         {
+                            DueTime = DateTime.Now.AddSeconds(Time.ValueSI);
                             SignalTriggered = true;
                         }
                     };

@@ -2,6 +2,7 @@ using System;
 using Telbezo.Palplus.Base;
 using Telbezo.Palplus.Base.Exceptions;
 using Telbezo.Palplus.SampleLibrary.Execution;
+using Telbezo.Palplus.SampleLibrary.Visitors;
 
 namespace Telbezo.Palplus.SampleLibrary.Implementation
 {
@@ -25,11 +26,14 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
             ScriptParameterBinder.Bind(script, context);
 
             using (environment.ActivitySession = context.MachineLayerAccess.BeginActivitySession(context.ClientId, RobotResources.Robot, "Sample." + sample.SampleId))
+            using (var activityScheduler = new ActivityScheduler(context.MachineLayerAccess as ISignalEventPublisher, environment.ActivitySession, context.ExecutionLogger))
             {
+                environment.ActivityScheduler = activityScheduler;
                 sample.Status.Execute();
                 try
                 {
                     script.ParsedScript.SyntaxTree.Root.Visit(new ExecutorVisitor(environment, context), null);
+                    activityScheduler.WaitForPendingCalls(environment);
                     ThrowFakeInjectedError(context);
                     context.ExecutionEndTime = DateTime.Now;
                     sample.Status.EndExecution();
