@@ -118,8 +118,7 @@ namespace Telbezo.Palplus.SampleLibrary
 
 				if (isCommandSample)
 				{
-					// Command samples get no fake injection. Since this is a PalException, it is
-					// caught below and reported as a fake-injection failure.
+					// Command samples get no fake injection; the original failure goes on unchanged.
 					throw occurredException;
 				}
 
@@ -133,7 +132,7 @@ namespace Telbezo.Palplus.SampleLibrary
 
 				DoFakeInjection(activitySession, roleName, executionLogger);
 			}
-			catch (PalException exception)
+			catch (PalException exception) when (exception != occurredException)
 			{
 				logger.ErrorException("Fake injection failed due to PalException", exception);
 				// The original failure becomes the inner exception. The message comes from the

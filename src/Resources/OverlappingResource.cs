@@ -139,6 +139,7 @@ namespace Telbezo.Palplus.SampleLibrary.Resources
                 {
                     this.PositionCount = (int) machineObject.GetValue(CAPACITY_PARAM_NAME);
                     this.AvailableTimeSlots = new ResourceTimeSlots(this.PositionCount);
+                    this.isLocked = this.lockingActionBlocks.Count >= this.PositionCount;
                 }
             }
         }

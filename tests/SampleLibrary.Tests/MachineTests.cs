@@ -123,25 +123,21 @@ namespace Telbezo.Palplus.SampleLibrary.Tests
         }
 
         [Theory]
-        [InlineData(true, null)]
-        [InlineData(false, "SetSignal")]
-        [InlineData(false, "Wait")]
-        public void FakeInjectionFailsForACommandSampleOrAFailingActivityWithTheOriginalErrorInside(bool commandSample, string failingActivity)
+        [InlineData("SetSignal")]
+        [InlineData("Wait")]
+        public void FakeInjectionFailsForAFailingActivityWithTheOriginalErrorInside(string failingActivity)
         {
             var coordinator = new FakeInjectionCoordinator(machine, machine, new StatusMessenger(machine), ClientId);
             var original = new PalOperationFailedException("Vial not found");
-            if (failingActivity != null)
-            {
-                machine.FailActivity(failingActivity, new PalActivityRuntimeError("Robot blocked", PalError.None, null));
-            }
+            machine.FailActivity(failingActivity, new PalActivityRuntimeError("Robot blocked", PalError.None, null));
 
-            coordinator.MarkForFakeInjection(original, commandSample, false, false);
+            coordinator.MarkForFakeInjection(original, false, false, false);
             var thrown = Assert.Throws<PalActivityRuntimeError>(
                 () => coordinator.WaitForCsAndCdsDoFakeInjectionAndExit(session, "GC1", ClientId, logger));
 
             Assert.Equal(PalError.FakeInjectionFailed, thrown.Reason);
             Assert.Same(original, thrown.InnerException);
-            Assert.Contains(commandSample ? "Vial not found" : "Robot blocked", thrown.Message);
+            Assert.Contains("Robot blocked", thrown.Message);
             Assert.False(coordinator.FakeInjectionPerformed);
             Assert.False(SignalOn("GC1Injected"));
         }
