@@ -58,6 +58,12 @@ namespace Telbezo.Palplus.SampleLibrary.AbstractSyntaxTree
             return dataType == Data.Quantity || quantityTypes.ContainsValue(dataType);
         }
 
+        /// <summary>The SI unit symbol of a quantity type (Time gives s), or null for Quantity.</summary>
+        public static string GetSIUnitSymbol(string quantityType)
+        {
+            return quantityTypes.FirstOrDefault(p => p.Value == quantityType).Key;
+        }
+
         public static bool IsVectorType(string dataType)
         {
             return dataType == Data.Vector;
