@@ -262,6 +262,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
             }
             catch (PalException palException)
             {
+                sampleContext.ExecutionLogger.EnableLogEntries();
                 sampleContext.ErrorLogger.AddErrorFromException(palException, "calculating timing-information");
                 return false;
             }
