@@ -23,6 +23,8 @@ namespace RunSample
             string file = Path.Combine(AppContext.BaseDirectory, args.Length > 0 ? args[0] : "Method.xml");
             var import = ScriptDefinitionImporter.Load(File.ReadAllText(file), true);
             var builder = (SampleDescription)import.JobBuilder;
+            var injector = builder.MethodDefinition.GetParameter("Injector");
+            injector.Value = injector.ParameterDescription.EnumValues.GetValueByOptionName("Front");
             var sample = (Sample)builder.Create("S1", "Sample 1");
             sample.SampleStateChanged += (s, oldState, newState, time) => Console.WriteLine("State: {0} -> {1}", oldState, newState);
 

@@ -2235,7 +2235,7 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
                 // We have iterable containers with children for example IVialCarousel.
                 if (machineObjectDescription.HasCapability(Capability.IIndexableComposite))
                 {
-                    var valueObject = expression.ValidVolatileVialParent.Children.ElementAt(currentIndex);
+                    var valueObject = expression.ValidVolatileVialParent.Children.ElementAt(currentIndex - 1);
                     expression.Value = valueObject;    
                 }
             }

@@ -5,7 +5,8 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
 {
     /// <summary>
     /// Hands a sample's method and sample-list parameter values to the program's variables of the
-    /// same name, before the validated script is timed or run.
+    /// same name, before the validated script is timed or run. A parameter without a value leaves
+    /// the variable's own initial value.
     /// </summary>
     internal static class ScriptParameterBinder
     {
@@ -23,7 +24,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
             foreach (var declaration in declarations)
             {
                 var parameter = parameters.FirstOrDefault(p => p.Name == declaration.Name.String);
-                if (parameter != null)
+                if (parameter != null && parameter.Value != null)
                 {
                     declaration.Value = parameter.Value;
                     context.Environment.SetValue(declaration.QualifiedName, parameter.Value);
