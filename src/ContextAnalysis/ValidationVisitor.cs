@@ -49,12 +49,12 @@ namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
 
         // The routine being checked: its procedure (null for the main body), the prefix of its
         // qualified names, its return type (null when it returns nothing), its body, whether a
-        // return was found, and its variables without initializer.
+        // returns found, and its variables without initializer.
         private ProcedureDeclaration procedure;
         private string prefix = string.Empty;
         private string returnType;
         private StatementBody body;
-        private bool returnFound;
+        private List<ReturnStatement> returns = new List<ReturnStatement>();
         private HashSet<StorageLocationDeclaration> locals = new HashSet<StorageLocationDeclaration>();
 
         public ValidationVisitor(VisitorEnvironment environment)
@@ -298,14 +298,14 @@ namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
             string outerPrefix = prefix;
             string outerReturnType = returnType;
             StatementBody outerBody = body;
-            bool outerReturnFound = returnFound;
+            List<ReturnStatement> outerReturns = returns;
             HashSet<StorageLocationDeclaration> outerLocals = locals;
 
             procedure = declaration;
             prefix = prefix + declaration.Heading.Name.String + ".";
             returnType = declaration.Heading.IsFunction ? declaration.Heading.OptionalReturnType.DataType : null;
             body = declaration.StatementBody;
-            returnFound = false;
+            returns = new List<ReturnStatement>();
             locals = new HashSet<StorageLocationDeclaration>();
             symbols.Open();
             foreach (FormalParameterDeclaration parameter in declaration.Heading.FormalParameterSection.FormalParameters.List)
@@ -324,7 +324,7 @@ namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
             prefix = outerPrefix;
             returnType = outerReturnType;
             body = outerBody;
-            returnFound = outerReturnFound;
+            returns = outerReturns;
             locals = outerLocals;
             return null;
         }
@@ -442,7 +442,7 @@ namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
                 }
                 if (set != null && !Type.IsObjectType(target) && set.FindAll(assignment.Expression).Count == 0)
                 {
-                    Errors.AddValueNotInSetError(assignment.Expression.Bounds, assignment.Expression.ValueToString(), set.String);
+                    Errors.AddValueNotInSetError(assignment.Expression.Bounds, assignment.Expression.ValueToString(), SetText(set));
                 }
             }
             assigned.Add(declaration);
@@ -520,11 +520,7 @@ namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
                 Errors.AddReturnStatementNotAllowedError(returnStatement.Bounds);
                 return null;
             }
-            returnFound = true;
-            if (body.Statements.List.LastOrDefault() != returnStatement)
-            {
-                Errors.AddExcessReturnStatementFoundError(returnStatement.Bounds);
-            }
+            returns.Add(returnStatement);
             if (!IsAssignable(returnType, returnStatement.Expression.DataType))
             {
                 Errors.AddIncompatibleTypesError(returnStatement.Expression.Bounds, returnType, returnStatement.Expression.DataType);
@@ -1086,7 +1082,7 @@ namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
             }
             if (parameter.OptionalSet != null && !Type.IsObjectType(type) && parameter.OptionalSet.FindAll(expression).Count == 0)
             {
-                Errors.AddValueNotInSetError(expression.Bounds, expression.ValueToString(), parameter.OptionalSet.String);
+                Errors.AddValueNotInSetError(expression.Bounds, expression.ValueToString(), SetText(parameter.OptionalSet));
             }
         }
 
@@ -1322,7 +1318,7 @@ namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
             }
         }
 
-        /// <summary>A routine with a return type ends with a return statement.</summary>
+        /// <summary>A routine with a return type ends with a return statement, its only one.</summary>
         private void CheckReturn(ISourceBounds headingBounds)
         {
             if (returnType == null)
@@ -1330,13 +1326,17 @@ namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
                 return;
             }
             Statement last = body.Statements.List.LastOrDefault();
-            if (!returnFound)
+            if (returns.Count == 0)
             {
                 Errors.AddMandatoryReturnStatementMissingError(headingBounds);
             }
             else if (!(last is ReturnStatement))
             {
                 Errors.AddLastStatementIsNotAReturnStatementError(last == null ? body.Bounds : last.Bounds);
+            }
+            foreach (ReturnStatement excess in returns.Where(r => r != last && last is ReturnStatement))
+            {
+                Errors.AddExcessReturnStatementFoundError(excess.Bounds);
             }
         }
 
@@ -1463,7 +1463,7 @@ namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
             }
             if (set != null && !Type.IsObjectType(type) && set.FindAll(initializer).Count == 0)
             {
-                Errors.AddValueNotInSetError(initializer.Bounds, initializer.ValueToString(), set.String);
+                Errors.AddValueNotInSetError(initializer.Bounds, initializer.ValueToString(), SetText(set));
             }
             return (type == Data.Float || type == Data.Percentage) ? OperationTypeChecker.ConvertToFloat(initializer.Value) : initializer.Value;
         }
@@ -1481,7 +1481,7 @@ namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
             }
             if (declaration.OptionalSet != null && !Type.IsObjectType(declaration.DataType) && declaration.OptionalSet.FindAll(initializer).Count == 0)
             {
-                Errors.AddValueNotInSetError(initializer.Bounds, initializer.ValueToString(), declaration.OptionalSet.String);
+                Errors.AddValueNotInSetError(initializer.Bounds, initializer.ValueToString(), SetText(declaration.OptionalSet));
             }
         }
 
@@ -1497,6 +1497,11 @@ namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
             expression.Value = element.Expression.Value;
             expression.DataType = element.Expression.DataType;
             return true;
+        }
+
+        private static string SetText(Set set)
+        {
+            return "(" + string.Join(", ", set.Elements.List.Select(e => e.String)) + ")";
         }
 
         private static SetElement FindElement(Set set, string name)
