@@ -2,6 +2,7 @@ using System;
 using Telbezo.Palplus.Base;
 using Telbezo.Palplus.Base.Exceptions;
 using Telbezo.Palplus.SampleLibrary.Execution;
+using Telbezo.Palplus.SampleLibrary.Visitors;
 
 namespace Telbezo.Palplus.SampleLibrary.Implementation
 {
@@ -15,20 +16,25 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
         {
             var context = (SampleContext)sample.Context;
             var environment = context.Environment;
-            var script = ((Sample)sample).Script;
+            var script = (SampleScript)((Sample)sample).Script;
 
             environment.MachineAccess = context.MachineLayerAccess;
             environment.ExecutionLogger = context.ExecutionLogger;
             environment.ClientId = context.ClientId;
             environment.ErrorReactionStrategy = context.GetErrorReactionStrategy();
             context.ExecutionStartTime = DateTime.Now;
+            ScriptParameterBinder.Bind(script, context);
 
             using (environment.ActivitySession = context.MachineLayerAccess.BeginActivitySession(context.ClientId, RobotResources.Robot, "Sample." + sample.SampleId))
+            using (var activityScheduler = new ActivityScheduler(context.MachineLayerAccess as ISignalEventPublisher, environment.ActivitySession, context.ExecutionLogger))
             {
+                environment.ActivityScheduler = activityScheduler;
                 sample.Status.Execute();
                 try
                 {
                     script.ParsedScript.SyntaxTree.Root.Visit(new ExecutorVisitor(environment, context), null);
+                    activityScheduler.WaitForPendingCalls(environment);
+                    ThrowFakeInjectedError(context);
                     context.ExecutionEndTime = DateTime.Now;
                     sample.Status.EndExecution();
                 }
@@ -46,6 +52,22 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
                     sample.Status.ExecutionTimeError();
                 }
             }
+        }
+
+        /// <summary>
+        /// A run whose failed activity was marked for a fake injection and that made no further
+        /// call gets the fake injection at its end, and then fails with the error.
+        /// </summary>
+        private static void ThrowFakeInjectedError(SampleContext context)
+        {
+            var exception = context.Environment.OccurredException as PalException;
+            if (exception == null || !context.IsMarkedForFakeInjection || context.FakeInjectionPerformed)
+            {
+                return;
+            }
+
+            context.GetErrorReactionStrategy().FakeInjectionController.DoFakeInjectionAtAppropriateTime(context);
+            throw exception;
         }
 
         public override void RunAsync(ISample sample, AsyncCallback onActionBlockFinishedCallback)
