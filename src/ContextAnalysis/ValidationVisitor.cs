@@ -1125,7 +1125,10 @@ namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
             }
         }
 
-        /// <summary>The built-ins: overlap calls, SetStatus, CompareStr, WaitForCdsReady, ChangeLiquid.</summary>
+        /// <summary>
+        /// The built-ins: Allocate(resource), Release(resource, position), SetBusy(resource, time),
+        /// WaitOverlap(time, maxTime), SetStatus, CompareStr, WaitForCdsReady, ChangeLiquid.
+        /// </summary>
         private string CheckBuiltIn(Call call)
         {
             switch (call.Identifier.String)
@@ -1141,13 +1144,16 @@ namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
                     CheckRelease(call);
                     return null;
                 case "SetBusy":
-                    BindBuiltIn(call, new[] { "resource" }, new[] { ObjectType }, 1, true);
+                    BindBuiltIn(call, new[] { "resource", "time" }, new[] { ObjectType, "Time" }, 1, true);
                     CheckOverlapArguments(call);
                     if (setBusyFound)
                     {
                         Errors.AddOverlapTooManySetBusy(call.Bounds);
                     }
                     setBusyFound = true;
+                    return null;
+                case "WaitOverlap":
+                    BindBuiltIn(call, new[] { "time", "maxTime" }, new[] { "Time", "Time" }, 0, true);
                     return null;
                 case "CompareStr":
                     BindBuiltIn(call, new[] { "string1", "string2", "caseSensitive", "trimBlanks" }, new[] { Data.String, Data.String, Data.Boolean, Data.Boolean }, 2, false);
@@ -1169,7 +1175,11 @@ namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
             Bind(call, names, names.Take(requiredCount), positionalAllowed, (argument, index) =>
             {
                 Expression expression = argument.ArgumentExpression;
-                if (!IsAssignable(types[index], expression.DataType))
+                if (types[index] == "Time" && Type.IsNumericType(expression.DataType))
+                {
+                    Errors.AddUnitUsedImplicitlyWarning(expression.Bounds, "s");
+                }
+                else if (!IsAssignable(types[index], expression.DataType))
                 {
                     Errors.AddIncompatibleTypesError(expression.Bounds, types[index], expression.DataType, names[index]);
                 }

@@ -126,7 +126,7 @@ end"));
         [InlineData("WaitOverlap(time = 1 min);", "WaitOverlap(time = 1 min); WaitOverlap(time = 1 min);",
                     "calculating timing-information: 'WaitOverlap'-token is not expected immediately after 'WaitOverlap'!")]
         // The first overlap token must be an Allocate.
-        [InlineData("n := Allocate(resource = @Cooler1);", "Wash(Solvent = \"Water\");",
+        [InlineData("n := Allocate(resource = @Cooler1);", "WaitOverlap(time = 1 min); n := Allocate(resource = @Cooler1);",
                     "calculating timing-information: 1st overlap associated token has to be an 'Allocate'!")]
         public void ScriptTheCalculatorRejectsGivesFalseAndAnErrorAndLogsAgain(string part, string replacement, string error)
         {

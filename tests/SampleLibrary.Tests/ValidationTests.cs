@@ -58,7 +58,7 @@ begin
     temperature := ReadTemperature(Incubator = @Agitator1);
     critical begin
         n := Allocate(resource = @Cooler1);
-        WaitOverlap();
+        WaitOverlap(time = 1 min);
         Release(@Cooler1, n);
     end
     begin
