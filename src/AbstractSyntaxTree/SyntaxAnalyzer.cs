@@ -272,9 +272,10 @@ namespace Telbezo.Palplus.SampleLibrary.AbstractSyntaxTree
             Position partStart = this.Start();
             if (this.Accept("range"))
             {
-                var range = new Range { LowExpression = this.ParseExpression() };
+                // The bounds stop before the comparisons, so a parameter's "= default" can follow.
+                var range = new Range { LowExpression = this.ParseBinary(3) };
                 this.Expect("..");
-                range.HighExpression = this.ParseExpression();
+                range.HighExpression = this.ParseBinary(3);
                 type.OptionalRange = this.End(range, partStart);
             }
             partStart = this.Start();
