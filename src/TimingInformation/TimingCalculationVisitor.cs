@@ -26,7 +26,16 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
         /// <summary>Overlapping targets the activities name, by name, with their position count.</summary>
         private readonly Dictionary<string, int> overlappingTargets = new Dictionary<string, int>();
 
+        /// <summary>
+        /// The variables' values before the walk. The walk assigns them as a run does, and the
+        /// run must find them as validation left them.
+        /// </summary>
+        private readonly Dictionary<StorageLocationDeclaration, object> initialValues = new Dictionary<StorageLocationDeclaration, object>();
+
         private ISampleContext sampleContext;
+
+        /// <summary>The names of the sample list's parameters, which may differ from sample to sample.</summary>
+        private IList<string> sampleListParameters;
 
         /// <summary>The directive met last in an expression, until an if statement takes it.</summary>
         private SchedulerDirectiveInstruction lastDirective;
@@ -52,7 +61,42 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
 
             instructions.Clear();
             overlappingTargets.Clear();
-            instructions.Add(new ParsingTimeInfo { ScriptSize = ((Sample)sampleContext.Sample).Script.PlainTextScript.Length });
+            initialValues.Clear();
+            var script = (SampleScript)((Sample)sampleContext.Sample).Script;
+            instructions.Add(new ParsingTimeInfo { ScriptSize = script.PlainTextScript.Length });
+            sampleListParameters = script.SampleListParameters.Select(p => p.Name).ToList();
+
+            // The sample's parameter values are the variables' values, as in a run.
+            ScriptParameterBinder.Bind(script, sampleContext);
+
+            var program = script.ParsedScript.SyntaxTree.Root as Program;
+            if (program != null)
+            {
+                NoteInitialValues(program.DeclarationSection);
+            }
+        }
+
+        /// <summary>Notes the values of the section's variables and of its procedures' variables.</summary>
+        private void NoteInitialValues(DeclarationSection section)
+        {
+            if (section == null)
+            {
+                return;
+            }
+            if (section.VariableDeclarationSection != null)
+            {
+                foreach (var declaration in section.VariableDeclarationSection.VariableDeclarationGroups.List.SelectMany(g => g.VariableDeclarations.List))
+                {
+                    initialValues[declaration] = declaration.Value;
+                }
+            }
+            if (section.ProcedureDeclarationSection != null)
+            {
+                foreach (var procedure in section.ProcedureDeclarationSection.ProcedureDeclarations.List)
+                {
+                    NoteInitialValues(procedure.DeclarationSection);
+                }
+            }
         }
 
         /// <summary>
@@ -60,6 +104,11 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
         /// </summary>
         public void Complete()
         {
+            foreach (var initialValue in initialValues)
+            {
+                initialValue.Key.Value = initialValue.Value;
+            }
+
             var timingInformation = new SampleTimingInfoEntity { Source = TimingInfoSource.Calculated };
             foreach (var actionBlock in CreateCalculator().CreateActionBlocks())
             {
@@ -214,8 +263,9 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
         }
 
         /// <summary>
-        /// Reads a time argument in whole seconds. A variable bound to a script parameter gives
-        /// the parameter's name instead, since its value is known only when the sample runs.
+        /// Reads a time argument in whole seconds. The variable of a sample list parameter gives
+        /// the parameter's name instead: the time then differs from sample to sample, and the
+        /// scheduler takes it from each sample's parameters.
         /// </summary>
         private bool TryGetDuration(Call call, string argumentName, out int duration, out string parameterName)
         {
@@ -228,7 +278,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
             }
 
             var identifier = argument.ArgumentExpression as IdentifierExpression;
-            if (identifier != null && identifier.Declaration.Description != null)
+            if (identifier != null && sampleListParameters.Contains(identifier.Declaration.Name.String))
             {
                 parameterName = identifier.Declaration.QualifiedName;
             }

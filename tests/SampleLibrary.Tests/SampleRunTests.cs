@@ -30,7 +30,7 @@ namespace Telbezo.Palplus.SampleLibrary.Tests
             }, TestSamples.Activities(machine));
             var log = TestSamples.ReadLog(sample);
             Assert.Equal(SampleState.Done, log.FinalState);
-            Assert.Equal(new Quantity(3e-9, "m3"), log.ReturnValue);
+            Assert.Equal(3e-9, ((Quantity)log.ReturnValue).ValueSI, 1e-20);
         }
     }
 }

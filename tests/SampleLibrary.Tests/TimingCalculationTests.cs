@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Telbezo.Palplus.Base.Units;
 using Telbezo.Palplus.Local.Api;
 using Telbezo.Palplus.SampleLibrary.Implementation;
 using Telbezo.Palplus.SampleLibrary.TimingInformation;
@@ -29,10 +30,10 @@ begin
     end
 end";
 
-        private static (SampleContext Context, SampleScript Script, SampleExecutionMemoryLogger Log) CreateSample(string script)
+        private static (SampleContext Context, SampleScript Script, SampleExecutionMemoryLogger Log) CreateSample(string script, params IScriptParameter[] sampleListParameters)
         {
             var machine = new InMemoryMachine();
-            var sample = new Sample("S1", "S1", new PlainTextScriptSource(script, null), "M", "hash", null, null, ScriptReturnValueType.None, false, false);
+            var sample = new Sample("S1", "S1", new PlainTextScriptSource(script, null), "M", "hash", null, sampleListParameters, ScriptReturnValueType.None, false, false);
             var context = (SampleContext)sample.Context;
             var log = new SampleExecutionMemoryLogger(1000, "client", "S1", "M", Path.GetTempPath(), 1, true, true);
             context.MachineLayerAccess = machine;
@@ -74,6 +75,22 @@ end";
             var choice = sample.Context.Instructions.OfType<SchedulerDirectiveInstruction>().Single();
             Assert.Equal(new object[] { false, "Wash", 134, 12 },
                 new object[] { choice.IsDispensable, choice.Children.Single().Name, choice.TimingInfo.StartTime, choice.TimingInfo.Duration });
+        }
+
+        [Fact]
+        public void WaitGivenByASampleListParameterIsLeftToTheScheduler()
+        {
+            var sample = CreateSample(OverlappedScript.Replace("n : Integer;", "n : Integer;\n    Pause : Time := 1 min;").Replace("time = 1 min", "time = Pause"),
+                new ScriptParameter("Pause", new Quantity(90, "s")));
+
+            Assert.True(sample.Script.CalculateTimingInformation(sample.Context, out var timing), sample.Context.ErrorLogger.LastErrorReason);
+
+            // The wait does not move the clock: Release at 60 gives 30 s from the Allocate at 30,
+            // all of it prolongation; the later blocks start that parameter's time later.
+            var blocks = timing.ActionBlocks.Cast<ActionBlockTimingInfoEntity>().ToList();
+            Assert.Equal(new object[] { "Pause", 30, 30, 0 },
+                new object[] { blocks[1].SampleListDurationParamName, blocks[1].StartTime, blocks[1].Duration, blocks[1].PrimaryDuration });
+            Assert.Equal(new[] { "Pause" }, blocks[2].StartTimeOffsetVariableNames);
         }
 
         [Fact]
