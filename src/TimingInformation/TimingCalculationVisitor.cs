@@ -49,8 +49,9 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
         public ISampleTimingInformationEx TimingInformation { get; private set; }
 
         /// <summary>
-        /// Binds the visitor to the sample's environment, as a run does, and starts the
-        /// instruction list with the time parsing the script text takes.
+        /// Binds the visitor to the sample's environment and the sample's parameters to the
+        /// variables, as a run does, notes the variables' values to put back after the walk, and
+        /// starts the instruction list with the time parsing the script text takes.
         /// </summary>
         public void Prepare(ISampleContext sampleContext)
         {
@@ -65,8 +66,6 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
             var script = (SampleScript)((Sample)sampleContext.Sample).Script;
             instructions.Add(new ParsingTimeInfo { ScriptSize = script.PlainTextScript.Length });
             sampleListParameters = script.SampleListParameters.Select(p => p.Name).ToList();
-
-            // The sample's parameter values are the variables' values, as in a run.
             ScriptParameterBinder.Bind(script, sampleContext);
 
             var program = script.ParsedScript.SyntaxTree.Root as Program;
