@@ -20,29 +20,8 @@ namespace Telbezo.Palplus.SampleLibrary.Tests
     /// GasChromatograph, LiquidChromatograph and the waits of ResourceExtensionMethods on the
     /// in-memory machine: readiness, configuration check, waiting and fake injection.
     /// </summary>
-    public class ChromatographTests : IDisposable
+    public class ChromatographTests : MachineTestBase
     {
-        // The client id of the machine's data system CDS1.
-        private const string ClientId = "5a1e0c6e-0b7d-4f3e-9a52-3c1d2b8e7f01";
-
-        private readonly InMemoryMachine machine = new InMemoryMachine();
-        private readonly string logDirectory = Path.Combine(Path.GetTempPath(), "ChromatographTests" + Guid.NewGuid().ToString("N"));
-        private readonly SampleExecutionMemoryLogger logger;
-        private readonly IActivitySession session;
-
-        public ChromatographTests()
-        {
-            logger = new SampleExecutionMemoryLogger(100, ClientId, "S1", "Method", logDirectory, 1, true, true);
-            session = machine.BeginActivitySession(ClientId, RobotResources.Robot, "Sample");
-        }
-
-        public void Dispose()
-        {
-            session.Dispose();
-            logger.Dispose();
-            Directory.Delete(logDirectory, true);
-        }
-
         private dynamic Chromatograph(string name)
         {
             var data = machine.GetMachineObjectByName(name);

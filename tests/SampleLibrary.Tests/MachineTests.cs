@@ -16,29 +16,8 @@ namespace Telbezo.Palplus.SampleLibrary.Tests
     /// The library's machine-side classes on the in-memory machine, read from its journal and
     /// signals: readiness, fake injection, cleanup, positions and status messages.
     /// </summary>
-    public class MachineTests : IDisposable
+    public class MachineTests : MachineTestBase
     {
-        // The client id of the machine's data system CDS1.
-        private const string ClientId = "5a1e0c6e-0b7d-4f3e-9a52-3c1d2b8e7f01";
-
-        private readonly InMemoryMachine machine = new InMemoryMachine();
-        private readonly string logDirectory = Path.Combine(Path.GetTempPath(), "MachineTests" + Guid.NewGuid().ToString("N"));
-        private readonly SampleExecutionMemoryLogger logger;
-        private readonly IActivitySession session;
-
-        public MachineTests()
-        {
-            logger = new SampleExecutionMemoryLogger(100, ClientId, "S1", "Method", logDirectory, 1, true, true);
-            session = machine.BeginActivitySession(ClientId, RobotResources.Robot, "Sample");
-        }
-
-        public void Dispose()
-        {
-            session.Dispose();
-            logger.Dispose();
-            Directory.Delete(logDirectory, true);
-        }
-
         private string[] Journal()
         {
             return machine.Journal.Select(e => e.ToString()).ToArray();
