@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using Telbezo.Palplus.Base.Exceptions;
 using Telbezo.Palplus.PalPlusApi;
 using Telbezo.Palplus.SampleLibrary.Implementation;
 
@@ -37,7 +38,10 @@ namespace Telbezo.Palplus.SampleLibrary.Visitors
             }
         }
 
-        /// <summary>Blocks until every call has been invoked, or the run is asked to stop.</summary>
+        /// <summary>
+        /// Blocks until every call has been invoked. A run asked to stop meanwhile ends with the
+        /// abort it was asked for, its calls left uninvoked.
+        /// </summary>
         public void WaitForPendingCalls(VisitorEnvironment environment)
         {
             while (!environment.AbortRequested)
@@ -52,6 +56,10 @@ namespace Telbezo.Palplus.SampleLibrary.Visitors
 
                 Thread.Sleep(20);
             }
+
+            throw environment.AbortRequest != AbortRequest.Intrinsic
+                      ? (Exception)new PalUserAbortActivityException()
+                      : new PalIntrinsicAbortActivityException();
         }
 
         public void Dispose()
