@@ -148,11 +148,12 @@ namespace Telbezo.Palplus.SampleLibrary
             }
 
             // The status line prints one level less indented than the lines around it.
+            int previousLevel = indentionLevel;
             DecreaseIndentationLevel();
 
             LogInternal("Status", statusLine);
 
-            IncreaseIndentationLevel();
+            indentionLevel = previousLevel;
 
         }
 
@@ -346,8 +347,8 @@ namespace Telbezo.Palplus.SampleLibrary
             }
 
             int additionalRead;
-            // Each call returns only the lines added since the previous call, counted by index
-            // into what the subclass has stored.
+            // Each call returns only the lines added since the previous call, counted by the
+            // number of lines logged so far.
             String returnString = DoReadLogContentFrom(logFileReadUntilLine, out additionalRead);
 
             logFileReadUntilLine = logFileReadUntilLine + additionalRead;

@@ -29,6 +29,8 @@ namespace Telbezo.Palplus.SampleLibrary
 
         private readonly int capacity;
 
+        private int droppedLines;
+
         private bool disposed;
 
         public SampleExecutionMemoryLogger(int capacity, String clientId, String sampleId, String methodName, String directoryName, int logsToKeep, bool verbose, bool debugEnabled):
@@ -64,6 +66,7 @@ namespace Telbezo.Palplus.SampleLibrary
                 if (logList.Count > capacity)
                 {
                     logList.RemoveAt(0);
+                    droppedLines++;
                 }
             }
         }
@@ -138,7 +141,9 @@ namespace Telbezo.Palplus.SampleLibrary
 
             lock (syncObject)
             {
-                for (int i = startLine; i < logList.Count; i++)
+                // startLine counts all lines logged; lines dropped unread count as read.
+                numberOfReadLines = Math.Max(droppedLines - startLine, 0);
+                for (int i = Math.Max(startLine - droppedLines, 0); i < logList.Count; i++)
                 {
                     numberOfReadLines++;
                     stringBuilder.AppendLine(logList[i]);

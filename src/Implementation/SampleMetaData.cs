@@ -29,8 +29,8 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
         }
 
         /// <summary>
-        /// This always appends a new declaration built by SchedulerDeclarations.Create, so the same
-        /// name can occur more than once. Create throws for an unsupported name.
+        /// This replaces a declaration of the same name with a new one built by
+        /// SchedulerDeclarations.Create. Create throws for an unsupported name.
         /// </summary>
         public void AddOrUpdate(ISchedulerDeclaration schedulerDeclaration)
         {
@@ -39,6 +39,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
                 throw new ArgumentNullException(nameof(schedulerDeclaration));
             }
 
+            schedulerDeclarations.RemoveAll(d => d.Name == schedulerDeclaration.Name);
             schedulerDeclarations.Add(Telbezo.Palplus.SampleLibrary.Implementation.SchedulerDeclarations.Create(schedulerDeclaration.Name, schedulerDeclaration.Value));
         }
 

@@ -41,8 +41,8 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
         /// <summary>
         /// An unsupported name throws PalInvalidOperationException. For a bool directive, a
         /// StorageLocationDeclaration gives a null value with ParameterName set to its qualified
-        /// name. Any other value is cast to bool, so a non-bool throws InvalidCastException and
-        /// null throws NullReferenceException.
+        /// name. Any other value is cast to bool?, so a non-bool throws InvalidCastException and
+        /// null (a declaration bound to a parameter) stays null.
         /// </summary>
         public static ISchedulerDeclaration Create(string declarationName, object value)
         {
@@ -67,7 +67,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
                 }
                 else
                 {
-                    result = new SchedulerDeclaration<bool?>(declarationName, (bool)value);
+                    result = new SchedulerDeclaration<bool?>(declarationName, (bool?)value);
                 }
             }
 
