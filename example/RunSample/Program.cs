@@ -35,6 +35,7 @@ namespace RunSample
             context.ClientRoleName = "GC1";
             context.MachineLayerAccess = machine;
             context.Environment.MachineAccess = machine;
+            context.Environment.IsOverlappable = (builder.ScriptDefinition.ProcessingInstruction & JobProcessingInstruction.Overlappable) != 0;
             context.SchedulerController = host;
             context.SchedulerSettings = host;
             context.ScriptCache = new ScriptCache();
