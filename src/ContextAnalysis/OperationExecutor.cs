@@ -9,9 +9,9 @@ using Telbezo.Palplus.SampleLibrary.AbstractSyntaxTree.Helper;
 namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
 {
     /// <summary>
-    /// Computes the operators on script values: int and double, quantities in SI units, strings,
-    /// booleans, vectors and machine objects. An integer division by zero throws
-    /// DivideByZeroException; a floating one gives infinity.
+    /// Computes the operators on script values: int and double, quantities in SI units (a
+    /// percentage as a number), strings, booleans, vectors and machine objects. An integer
+    /// division by zero throws DivideByZeroException; a floating one gives infinity.
     /// </summary>
     public static class OperationExecutor
     {
@@ -39,6 +39,12 @@ namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
                     return DataTypeOf(left) == (string)right;
             }
 
+            // The runner passes an empty string as null, so beside a string null is "".
+            if (left is string || right is string)
+            {
+                left = left ?? string.Empty;
+                right = right ?? string.Empty;
+            }
             if (left is string && right is string && operation == Operation.Addition)
             {
                 return (string)left + (string)right;
@@ -55,6 +61,12 @@ namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
             }
             var leftQuantity = left as Quantity;
             var rightQuantity = right as Quantity;
+            // A percentage counts as a number (50 % is 0.5), except in a sum or difference of two percentages.
+            if (!(IsPercentage(leftQuantity) && IsPercentage(rightQuantity) && operation <= Operation.Subtraction))
+            {
+                leftQuantity = IsPercentage(leftQuantity) ? null : leftQuantity;
+                rightQuantity = IsPercentage(rightQuantity) ? null : rightQuantity;
+            }
             double result = Arithmetic(operation, ToDouble(left), ToDouble(right));
             if (leftQuantity != null && rightQuantity != null && (operation == Operation.Division || operation == Operation.Multiplication))
             {
@@ -135,6 +147,11 @@ namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
         {
             var quantity = value as Quantity;
             return quantity != null ? quantity.ValueSI : Convert.ToDouble(value, CultureInfo.InvariantCulture);
+        }
+
+        private static bool IsPercentage(Quantity quantity)
+        {
+            return quantity != null && AbstractSyntaxTree.Type.GetQuantityType(quantity.Unit.Symbol) == Data.Percentage;
         }
 
         private static bool IsNumber(object value)

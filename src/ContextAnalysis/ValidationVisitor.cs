@@ -1323,7 +1323,9 @@ namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
                     Errors.AddActivityAndProcedureExistError(name.Bounds);
                 }
                 prefix = outerPrefix + name.String + ".";
+                symbols.Open();
                 declaration.Heading.Visit(this);
+                symbols.Close();
                 prefix = outerPrefix;
             }
         }

@@ -854,20 +854,19 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
                           : new PalIntrinsicAbortActivityException();
             }
 
-            // CurrentActivity must be set before the argument loop, because the Integer branch
-            // reads the parameter type through it.
-            Environment.CurrentActivity = activityData;
-            Environment.CurrentActivityBounds = call.Bounds;
-
             foreach (var singleArgument in call.Arguments.List)
             {
                 singleArgument.Visit(this);
             }
 
+            // CurrentActivity must be set before the argument loop, because the Integer branch
+            // reads the parameter type through it.
+            Environment.CurrentActivity = activityData;
+            Environment.CurrentActivityBounds = call.Bounds;
+
             // assign the values from arguments to formal parameters
             foreach (var argument in call.Arguments.List)
             {
-                argument.ArgumentExpression.Visit(this);
                 try
                 {
                     IParameterDescription parameterDescription = activityDescription.GetParameterDescription(argument.ParameterName.String);
@@ -1932,6 +1931,7 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
         /// <returns>Nothing.</returns>
         public object VisitEnumerationLiteralExpression(EnumerationLiteralExpression expression, object argument)
         {
+            expression.Value = expression.Literal.String;
             return null;
         }
 
