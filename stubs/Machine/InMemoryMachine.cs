@@ -2,8 +2,9 @@
 // system) and its data, execution and status services: one plain in-memory machine configured by
 // Machine.json (embedded in the library), where values with a unit are given in that unit and
 // kept in SI, as parameters keep them. Running an activity records it in the journal and
-// applies its plain effect (SetSignal switches the signal on); waits return at once. A caller can
-// set signals and values and make a named activity fail, for the error paths.
+// applies its plain effect (SetSignal switches the signal on; TransportVial and Aspirate report
+// their activity events to the session, as the machine's own activities do); waits return at
+// once. A caller can set signals and values and make a named activity fail, for the error paths.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -152,6 +153,14 @@ namespace Telbezo.Palplus.Local.Api
                 case "Incubate":
                     FindObject(activity.GetValue<MachineObjectReference>("Incubator")).Parameters.First(p => p.Name == "Temperature").Value = activity.GetValue<double>("Temperature");
                     break;
+                case "TransportVial":
+                    Report(session, "TransportVialPutTargetBegin", activity.GetValue<MachineObjectReference>("Source"),
+                        new ActivityEventArgumentData("TargetName", FindObject(activity.GetValue<MachineObjectReference>("Target")).Name));
+                    break;
+                case "Aspirate":
+                    Report(session, "PenetrateObject", activity.GetValue<MachineObjectReference>("Source"));
+                    Report(session, "AspirateBegin", activity.GetValue<MachineObjectReference>("Source"));
+                    break;
                 case "ReadTemperature":
                     activity.SetValue("Temperature", FindObject(activity.GetValue<MachineObjectReference>("Incubator")).GetValue("Temperature"));
                     break;
@@ -273,6 +282,16 @@ namespace Telbezo.Palplus.Local.Api
             lock (journal)
             {
                 journal.Add(entry);
+            }
+        }
+
+        /// <summary>The activity event about the object, with its id, to the session the activity runs in.</summary>
+        private static void Report(InMemoryActivitySession session, string eventName, MachineObjectReference machineObject, params ActivityEventArgumentData[] arguments)
+        {
+            if (session != null)
+            {
+                session.EmitActivityEvent(new ActivityEventData(eventName, DateTime.Now,
+                    new[] { new ActivityEventArgumentData("ObjectId", machineObject.ObjectId.ToString()) }.Concat(arguments).ToArray()));
             }
         }
 

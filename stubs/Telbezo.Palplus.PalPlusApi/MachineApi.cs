@@ -231,11 +231,11 @@ namespace Telbezo.Palplus.PalPlusApi
     /// <summary>Something an activity reported while running, such as "PenetrateObject".</summary>
     public class ActivityEventData
     {
-        public ActivityEventData(string eventName, DateTime timeStamp)
+        public ActivityEventData(string eventName, DateTime timeStamp, params ActivityEventArgumentData[] arguments)
         {
             EventName = eventName;
             TimeStamp = timeStamp;
-            EventArguments = new List<ActivityEventArgumentData>();
+            EventArguments = arguments.ToList();
         }
 
         public string EventName { get; private set; }
