@@ -51,7 +51,7 @@ namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
             }
             if (left is int && right is int)
             {
-                return IntegerArithmetic(operation, (int)left, (int)right);
+                return Arithmetic(operation, (int)left, (int)right);
             }
             var leftVector = left as Vector;
             var rightVector = right as Vector;
@@ -99,23 +99,8 @@ namespace Telbezo.Palplus.SampleLibrary.ContextAnalysis
             return -ToDouble(operand);
         }
 
-        private static int IntegerArithmetic(Operation operation, int left, int right)
-        {
-            switch (operation)
-            {
-                case Operation.Addition:
-                    return left + right;
-                case Operation.Subtraction:
-                    return left - right;
-                case Operation.Multiplication:
-                    return left * right;
-                case Operation.Division:
-                    return left / right;
-            }
-            throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "'{0}' is no arithmetic operation.", operation));
-        }
-
-        private static double Arithmetic(Operation operation, double left, double right)
+        /// <summary>The arithmetic operators on ints (a division by zero throws) or doubles.</summary>
+        private static T Arithmetic<T>(Operation operation, T left, T right) where T : System.Numerics.INumber<T>
         {
             switch (operation)
             {
