@@ -6,13 +6,11 @@ using Telbezo.Palplus.Base;
 using Telbezo.Palplus.Base.Exceptions;
 using Telbezo.Palplus.Local.Api;
 using Telbezo.Palplus.PalPlusApi;
-using Telbezo.Palplus.PalPlusObjects;
 using Telbezo.Palplus.SampleLibrary.Implementation;
 using Telbezo.Palplus.SampleLibrary.Resources;
 using Telbezo.Palplus.SampleLibrary.Visitors;
+using Telbezo.Palplus.SampleLibrary.Host;
 using Xunit;
-using GC = Telbezo.Palplus.PalPlusObjects.MachineObjects.GC;
-using LC = Telbezo.Palplus.PalPlusObjects.MachineObjects.LC;
 
 namespace Telbezo.Palplus.SampleLibrary.Tests
 {
@@ -22,12 +20,10 @@ namespace Telbezo.Palplus.SampleLibrary.Tests
     /// </summary>
     public class ChromatographTests : MachineTestBase
     {
+        /// <summary>The GasChromatograph or LiquidChromatograph of a role name, as the scheduler finds it.</summary>
         private dynamic Chromatograph(string name)
         {
-            var data = machine.GetMachineObjectByName(name);
-            return name == "GC1"
-                ? (dynamic)new GasChromatograph(name, MachineObjectFactory.Create<GC>(data), machine)
-                : new LiquidChromatograph(name, MachineObjectFactory.Create<LC>(data), machine);
+            return new SchedulerHost(machine).GetChromatograph(name);
         }
 
         private string[] Journal()
