@@ -7,8 +7,8 @@ using Telbezo.Palplus.SampleLibrary.Visitors;
 namespace Telbezo.Palplus.SampleLibrary.Implementation
 {
     /// <summary>
-    /// Runs a parsed sample on the calling thread: binds its environment to the machine, takes it
-    /// to Running, runs the script and ends in Done, Error or Aborted.
+    /// Runs a parsed sample on the calling thread: binds its environment to the machine and the
+    /// client's data system, takes it to Running, runs the script and ends in Done, Error or Aborted.
     /// </summary>
     internal class SampleExecutionStrategySynchronous : SampleExecutionStrategy
     {
@@ -21,6 +21,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
             environment.MachineAccess = context.MachineLayerAccess;
             environment.ExecutionLogger = context.ExecutionLogger;
             environment.ClientId = context.ClientId;
+            environment.ClientDataSystem = context.SchedulerController.ResourceAccess.GetDataSystem(context.ClientId);
             environment.ErrorReactionStrategy = context.GetErrorReactionStrategy();
             context.ExecutionStartTime = DateTime.Now;
             ScriptParameterBinder.Bind(script, context);

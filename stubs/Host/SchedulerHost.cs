@@ -1,12 +1,14 @@
 // Stand-in for the scheduler service that drives this library (the host program): it holds the
-// scheduler settings and the batch state, finds the chromatograph of a role name and the data
-// system of a client id on the machine, and hands a fake injection on to the chromatograph's own
-// DoFakeInjection.
+// scheduler settings and the batch state, finds the chromatograph of a role name on the machine,
+// keeps one data system a client id that follows the in-memory machine's readiness, and hands a
+// fake injection on to the chromatograph's own DoFakeInjection.
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Telbezo.Palplus.Base;
 using Telbezo.Palplus.Base.Exceptions;
 using Telbezo.Palplus.Base.ParameterFramework;
+using Telbezo.Palplus.Local.Api;
 using Telbezo.Palplus.PalPlusApi;
 using Telbezo.Palplus.PalPlusObjects;
 using Telbezo.Palplus.PalPlusObjects.MachineObjects;
@@ -20,10 +22,16 @@ namespace Telbezo.Palplus.SampleLibrary.Host
     public class SchedulerHost : ISchedulerController, ISchedulerSettings, IResourceAccess, IFakeInjectionController, ISampleBatch
     {
         private readonly IMachineLayerAccess machine;
+        private readonly Dictionary<string, DataSystem> dataSystems = new Dictionary<string, DataSystem>();
 
         public SchedulerHost(IMachineLayerAccess machine)
         {
             this.machine = machine;
+            var inMemoryMachine = machine as InMemoryMachine;
+            if (inMemoryMachine != null)
+            {
+                inMemoryMachine.CdsReadyChanged += OnCdsReadyChanged;
+            }
         }
 
         /// <summary>The error reaction mode handed to ErrorReactionModeFactory; null for the default.</summary>
@@ -42,13 +50,45 @@ namespace Telbezo.Palplus.SampleLibrary.Host
             return FindChromatograph(roleName);
         }
 
-        /// <summary>The data system whose ClientId is the client id, ready as the machine says; null when none.</summary>
+        /// <summary>
+        /// The data system whose ClientId is the client id, the same object on every call, ready as
+        /// the machine says; null when none.
+        /// </summary>
         public DataSystem GetDataSystem(string clientId)
         {
             IMachineObjectData data = ((IMachineDataService)machine)
                 .GetMachineObjects(MachineObjectReference.FromDescription("DataSystemDescription"), ParameterFragment.Extended, false)
                 .FirstOrDefault(o => (string)o.GetValue("ClientId") == clientId);
-            return data == null ? null : new DataSystem(clientId) { IsReady = (bool)data.GetValue("Ready") };
+            if (data == null)
+            {
+                return null;
+            }
+
+            lock (dataSystems)
+            {
+                DataSystem dataSystem;
+                if (!dataSystems.TryGetValue(clientId, out dataSystem))
+                {
+                    dataSystem = new DataSystem(clientId) { IsReady = (bool)data.GetValue("Ready") };
+                    dataSystems.Add(clientId, dataSystem);
+                }
+
+                return dataSystem;
+            }
+        }
+
+        private void OnCdsReadyChanged(string clientId, bool ready)
+        {
+            DataSystem dataSystem;
+            lock (dataSystems)
+            {
+                dataSystems.TryGetValue(clientId, out dataSystem);
+            }
+
+            if (dataSystem != null)
+            {
+                dataSystem.IsReady = ready;
+            }
         }
 
         public bool DoFakeInjectionAtAppropriateTime(ISampleContext sampleContext)

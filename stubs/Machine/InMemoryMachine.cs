@@ -4,7 +4,8 @@
 // kept in SI, as parameters keep them. Running an activity records it in the journal and
 // applies its plain effect (SetSignal switches the signal on; TransportVial and Aspirate report
 // their activity events to the session, as the machine's own activities do); waits return at
-// once. A caller can set signals and values and make a named activity fail, for the error paths.
+// once. A caller can set signals and values and make a named activity fail, for the error paths;
+// a data system's Ready value set so is reported to CdsReadyController and to CdsReadyChanged.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -49,11 +50,14 @@ namespace Telbezo.Palplus.Local.Api
 
             foreach (var dataSystem in objects.Where(o => o.MachineObjectDescription.Name == "DataSystemDescription"))
             {
-                CdsReadyController.Instance().SetCdsReady((string)dataSystem.GetValue("ClientId"), (bool)dataSystem.GetValue("Ready"));
+                ReportCdsReady(dataSystem);
             }
         }
 
         public event EventHandler<SignalEventArgs> SignalEventOccured;
+
+        /// <summary>A data system's Ready value was set: its client id and the value.</summary>
+        public event Action<string, bool> CdsReadyChanged;
 
         /// <summary>What happened on the machine, in order.</summary>
         public IList<MachineJournalEntry> Journal
@@ -69,10 +73,18 @@ namespace Telbezo.Palplus.Local.Api
             SetSignalState(FindByName(signalName), on);
         }
 
-        /// <summary>Sets a parameter of the object of that name (an object parameter takes a reference or null).</summary>
+        /// <summary>
+        /// Sets a parameter of the object of that name (an object parameter takes a reference or null);
+        /// a data system reports its readiness afterwards.
+        /// </summary>
         public void SetValue(string objectName, string parameterName, object value)
         {
-            MachineObjectHelper.GetParameterAndThrowExceptionIfNotAvailable(parameterName, FindByName(objectName)).Value = value;
+            MachineObjectData machineObject = FindByName(objectName);
+            MachineObjectHelper.GetParameterAndThrowExceptionIfNotAvailable(parameterName, machineObject).Value = value;
+            if (machineObject.MachineObjectDescription.Name == "DataSystemDescription")
+            {
+                ReportCdsReady(machineObject);
+            }
         }
 
         /// <summary>Makes the object of that name report an error, or no longer.</summary>
@@ -296,6 +308,18 @@ namespace Telbezo.Palplus.Local.Api
         }
 
         /// <summary>Sets SignalOn; a signal coming on is a signal event.</summary>
+        private void ReportCdsReady(MachineObjectData dataSystem)
+        {
+            var clientId = (string)dataSystem.GetValue("ClientId");
+            var ready = (bool)dataSystem.GetValue("Ready");
+            CdsReadyController.Instance().SetCdsReady(clientId, ready);
+            var changed = CdsReadyChanged;
+            if (changed != null)
+            {
+                changed(clientId, ready);
+            }
+        }
+
         private void SetSignalState(MachineObjectData signal, bool on)
         {
             var signalOn = MachineObjectHelper.GetParameterAndThrowExceptionIfNotAvailable("SignalOn", signal);

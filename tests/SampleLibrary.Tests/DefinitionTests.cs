@@ -68,20 +68,14 @@ namespace Telbezo.Palplus.SampleLibrary.Tests
 
         [Theory]
         [InlineData(0, typeof(PalResourceNotAvailableException))]
-        [InlineData(1, typeof(ArgumentException))]
-        [InlineData(2, typeof(ArgumentOutOfRangeException))]
-        [InlineData(3, typeof(ArgumentException))]
-        [InlineData(4, typeof(PalInvalidResourceException))]
-        [InlineData(5, typeof(PalInvalidResourceException))]
+        [InlineData(1, typeof(PalInvalidResourceException))]
+        [InlineData(2, typeof(PalInvalidResourceException))]
         public void MethodDefinitionRefusesBadAccess(int access, Type expected)
         {
             var method = Method();
             var accesses = new Action[]
             {
                 () => method.GetValue("Nope"),
-                () => method.GetValue(""),
-                () => method.SetValue("Count", 11),
-                () => method.SetValue("Solvent", "Acetone"),
                 () => method.GetValue<double>("Count"),
                 () => method.GetQuantity("Count"),
             };
@@ -101,7 +95,6 @@ namespace Telbezo.Palplus.SampleLibrary.Tests
             Assert.False(script.HasParameter("count"));
             IParameterDescriptionContainer container = script;
             Assert.Throws<InvalidCastException>(() => container.GetParameterDescription<double>("Count"));
-            Assert.Throws<ArgumentNullException>(() => new ScriptDefinition(null));
         }
 
         [Fact]

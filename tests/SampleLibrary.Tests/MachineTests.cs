@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Telbezo.Palplus.Base;
 using Telbezo.Palplus.Base.Exceptions;
 using Telbezo.Palplus.Base.ParameterFramework;
@@ -43,6 +44,37 @@ namespace Telbezo.Palplus.SampleLibrary.Tests
 
             Assert.Equal(new[] { "WaitForSyncSignal(Signal=GC1Ready)" }, Journal());
             Assert.Equal("GC1Injected", coordinator.GetInjectedSignalFromSample("GC1").ObjectName);
+        }
+
+        [Theory]
+        [InlineData(false, false)]
+        [InlineData(false, true)]
+        [InlineData(true, false)]
+        public void ScriptWaitsForTheDataSystemUntilTheMachineReportsItReady(bool readyAtStart, bool beginExecute)
+        {
+            var sample = TestSamples.Prepare(TestSamples.Create(machine, @"program CdsGate;
+begin
+    WaitForCdsReady();
+    Wash(Solvent = ""Water"", Cycles = 2);
+end"));
+            var terminated = new ManualResetEvent(false);
+            sample.SampleTerminated += s => terminated.Set();
+            machine.SetValue("CDS1", "Ready", readyAtStart);
+            Assert.Equal(readyAtStart, new CSObjectCoordinator(machine, machine).IsCdsReady(ClientId));
+            string[] activitiesBeforeReady = null;
+            using (new Timer(_ => { activitiesBeforeReady = TestSamples.Activities(machine); machine.SetValue("CDS1", "Ready", true); },
+                null, readyAtStart ? Timeout.Infinite : 300, Timeout.Infinite))
+            {
+                if (beginExecute)
+                    sample.BeginExecute(null);
+                else
+                    sample.Execute();
+                Assert.True(terminated.WaitOne(5000));
+            }
+
+            Assert.Equal(readyAtStart ? null : new string[0], activitiesBeforeReady);
+            Assert.Equal(SampleState.Done, sample.State);
+            Assert.Equal(new[] { "Wash(Solvent=Water, Cycles=2)" }, TestSamples.Activities(machine));
         }
 
         [Theory]
