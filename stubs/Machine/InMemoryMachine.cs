@@ -307,7 +307,7 @@ namespace Telbezo.Palplus.Local.Api
             }
         }
 
-        /// <summary>Sets SignalOn; a signal coming on is a signal event.</summary>
+        /// <summary>Reports the data system's readiness to CdsReadyController and to CdsReadyChanged.</summary>
         private void ReportCdsReady(MachineObjectData dataSystem)
         {
             var clientId = (string)dataSystem.GetValue("ClientId");
@@ -320,6 +320,7 @@ namespace Telbezo.Palplus.Local.Api
             }
         }
 
+        /// <summary>Sets SignalOn; a signal coming on is a signal event.</summary>
         private void SetSignalState(MachineObjectData signal, bool on)
         {
             var signalOn = MachineObjectHelper.GetParameterAndThrowExceptionIfNotAvailable("SignalOn", signal);
