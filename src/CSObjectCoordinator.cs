@@ -44,9 +44,9 @@ namespace Telbezo.Palplus.SampleLibrary
         #region Private and protected methods
 
         /// <summary>
-        /// Caches per role name. The role is recorded after a successful lookup, so a repeated call
-        /// with the same role returns at once, even if the signal checks below threw. On the first
-        /// call with a null role it also returns at once, leaving both references null.
+        /// Caches per role name. The role is recorded once the lookup and the signal checks below
+        /// have passed, so only a repeated call with that role returns at once. While no role is
+        /// recorded, a call with a null role also returns at once, keeping the references as they are.
         /// </summary>
         void Initialize(string roleName)
         {
@@ -54,6 +54,7 @@ namespace Telbezo.Palplus.SampleLibrary
             {
                 return;
             }
+            initializedForRoleName = null;
 
             // For a null or empty role, any references from an earlier role are kept.
             if (!String.IsNullOrEmpty(roleName))
@@ -62,7 +63,6 @@ namespace Telbezo.Palplus.SampleLibrary
                 readySignalReference = csMachineObject.Ready.Value;
                 injectedSignalReference = csMachineObject.Injected.Value;
             }
-            initializedForRoleName = roleName;
 
             if (readySignalReference == null)
             {
@@ -73,6 +73,7 @@ namespace Telbezo.Palplus.SampleLibrary
             {
                 throw new PalOperationFailedException("Could not determine a valid Injected signal");
             }
+            initializedForRoleName = roleName;
         }
 
         IMachineObjectData GetChromatographyObject(string roleName)
@@ -167,8 +168,7 @@ namespace Telbezo.Palplus.SampleLibrary
             {
                 Initialize(roleName);
 
-                // Needed because Initialize can return early, without its own checks, for a role
-                // it has already seen.
+                // Needed because Initialize returns early, without its own checks, for a null role.
                 if (readySignalReference == null)
                     throw new PalOperationFailedException(
                         "Cannot determine if CS is Ready: CS Ready has no valid signal assigned");

@@ -369,6 +369,7 @@ namespace Telbezo.Palplus.SampleLibrary.DtoImplementation
             // The log text follows the Errors element; Trim drops the leading line break that
             // WriteXml adds.
             executionLog = reader.ReadContentAsString().Trim();
+            reader.ReadEndElement();
         }
 
         public void WriteXml(XmlWriter writer)

@@ -397,6 +397,7 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
             catch (MissingManifestResourceException)
             {
                 resourceString = string.Format(CultureInfo.InvariantCulture, "{0} (Format error in message)", resourceKey);
+                result = false;
             }
 
             return result;

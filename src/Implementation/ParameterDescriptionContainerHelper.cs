@@ -136,9 +136,9 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
                 throw new PalResourceNotAvailableException(parameterName);
             }
 
-            // The type must match exactly. There is no Quantity-for-double allowance here, and a
-            // subtype does not match.
-            if (this.GetParameterDescription(parameterName).ValueType != type)
+            // The type must be the value type or a super-type of it. There is no Quantity-for-double
+            // allowance here.
+            if (!type.IsAssignableFrom(this.GetParameterDescription(parameterName).ValueType))
             {
                 throw new PalInvalidResourceException("The parameter is not of the specified type");
             }

@@ -205,9 +205,9 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
 
                                 // An earlier put-to-target means a second vial is also measured,
                                 // from its put time to the first AspirateBegin after its own
-                                // penetrate. Each continue below also skips the last vial's
-                                // exposure at the end of this iteration.
-                                if (vialPutToTargetEvents.Count() > 1)
+                                // penetrate. This runs once; each break below ends only the
+                                // second vial's part, so the last vial's exposure still follows.
+                                while (vialPutToTargetEvents.Count() > 1)
                                 {
                                     //find second to last vialPutToTargetEvent
                                     var idx = vialPutToTargetEvents.IndexOf(lastVialPutToTargetEvent);
@@ -216,13 +216,13 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
                                     var eventSecondToLastPutToTarget = vialPutToTargetEvents.ElementAtOrDefault(idx - 1);
 
                                     if (eventSecondToLastPutToTarget == null)
-                                        continue;
+                                        break;
 
                                     var argObjectId = eventSecondToLastPutToTarget.EventArguments.FirstOrDefault(
                                               arg => arg.Name == "ObjectId");
 
                                     if (argObjectId == null)
-                                        continue;
+                                        break;
 
                                     var vialObjectIdSecond = argObjectId.Value;
 
@@ -230,7 +230,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
                                              arg => arg.Name == "TargetName");
 
                                     if (argTargetName == null)
-                                        continue;
+                                        break;
 
                                     var targetNameSecond = argTargetName.Value;
 
@@ -240,7 +240,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
                                               evnt => evnt.EventName == "PenetrateObject" && evnt.EventArguments.Any(arg => arg.Value == vialObjectIdSecond));
 
                                     if (activityEventPenetrateForSecond == null) // skip targets that are not penetrated like e.g. stir plate, shaker or other
-                                        continue;
+                                        break;
 
                                     int activityEventPenetrateIndex = activityEvents.IndexOf(activityEventPenetrateForSecond);
 
@@ -249,7 +249,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
                                                 evnt => evnt.EventName == "AspirateBegin");
 
                                     if (activityEventPenetrateAspirateBefore == null)
-                                        continue;
+                                        break;
 
                                     // The second vial's span is measured from its own
                                     // put-to-target time, not from the WaitOverlap.
@@ -269,6 +269,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
                                         logger.Info(message);
                                     }
 
+                                    break;
                                 }
                             }
 

@@ -57,9 +57,14 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
             writer.WriteValue(this.Name);
             writer.WriteEndAttribute();
 
-            writer.WriteStartAttribute("value");
-            writer.WriteValue(this.Value);
-            writer.WriteEndAttribute();
+            // As in SchedulerDeclarationXmlSerializer, a null value (bound to a parameter) writes no
+            // value attribute.
+            if (this.Value != null)
+            {
+                writer.WriteStartAttribute("value");
+                writer.WriteValue(this.Value);
+                writer.WriteEndAttribute();
+            }
         }
     }
 }

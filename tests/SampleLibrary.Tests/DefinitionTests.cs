@@ -135,6 +135,7 @@ namespace Telbezo.Palplus.SampleLibrary.Tests
             var helper = new ParameterDescriptionContainerHelper(new List<IParameterDescription>(Descriptions()) { local });
 
             Assert.Same(local, helper.GetParameterDescription("P.x", typeof(int)));
+            Assert.Same(local, helper.GetParameterDescription("P.x", typeof(object)));
             Assert.False(helper.HasParameter("x"));
             Assert.Equal(5, helper.ParameterCount);
             Assert.Throws<PalResourceNotAvailableException>(() => helper.GetParameterDescription("x"));

@@ -21,6 +21,8 @@ scheduler
     ExecuteOverlapped = true;
 begin
     n := Allocate(resource = @Cooler1);
+    // An earlier vial on a target that is never penetrated leaves the last vial's exposure.
+    TransportVial(Source = @Vial2, Target = @Agitator1);
     TransportVial(Source = @Vial1, Target = @Cooler1);
     WaitOverlap(time = 1 s);
     Release(resource = @Cooler1, position = n);
@@ -90,7 +92,7 @@ end";
             }
 
             var incubation = job.ActionBlocks[2].ExecutionStartTime - job.ActionBlocks[0].ExecutionStopTime;
-            var exposure = events.Single(e => e.EventName == "AspirateBegin").TimeStamp - events.Single(e => e.EventName == "TransportVialPutTargetBegin").TimeStamp;
+            var exposure = events.Single(e => e.EventName == "AspirateBegin").TimeStamp - events.Last(e => e.EventName == "TransportVialPutTargetBegin").TimeStamp;
             var signals = machine.GetEvents(DateTime.MinValue, DateTime.MaxValue).ToList();
             var injectedToReady = signals[1].Timestamp - signals[0].Timestamp;
             Assert.Equal(new[] { incubation, exposure }, times);

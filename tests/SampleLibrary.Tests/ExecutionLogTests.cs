@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml;
+using System.Xml.Serialization;
 using Telbezo.Palplus.Resources;
 using Telbezo.Palplus.SampleLibrary.DtoImplementation;
 using Xunit;
@@ -76,6 +77,13 @@ namespace Telbezo.Palplus.SampleLibrary.Tests
             Assert.Equal((SampleState.Done, "simulated", (object)2, false, false), (log.FinalState, log.ExecutionLog, log.ReturnValue, log.HasErrors, log.FakeInjectionPerformed));
             Assert.Empty(log.Errors);
             Assert.Empty(log.GetTimeNames());
+
+            // As items of a list, each log leaves the reader past its own end tag.
+            var serializer = new XmlSerializer(typeof(ExecutionLogData[]));
+            var items = new StringWriter();
+            serializer.Serialize(items, new[] { log, ExecutionLogData.CreateSimulationLog(SampleState.Error, "second", 3, true) });
+            var logs = (ExecutionLogData[])serializer.Deserialize(new StringReader(items.ToString()));
+            Assert.Equal(new[] { "simulated", "second" }, logs.Select(l => l.ExecutionLog));
         }
 
         [Fact]

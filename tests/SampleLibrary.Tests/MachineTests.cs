@@ -80,6 +80,7 @@ end"));
         [Theory]
         [InlineData("NoSuchGC", null, null)]
         [InlineData("GC1", "Ready", null)]
+        [InlineData("GC1", "Injected", null)]
         [InlineData("GC1", null, "GC1Ready")]
         public void ChromatographReadinessFailsForAnUnknownRoleAMissingSignalOrASignalInError(string role, string unsetParameter, string signalInError)
         {

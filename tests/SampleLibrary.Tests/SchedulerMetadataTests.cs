@@ -63,6 +63,21 @@ namespace Telbezo.Palplus.SampleLibrary.Tests
             copy.AddOrUpdate(new SchedulerDeclaration<bool?>(Wash, false));
 
             Assert.Equal(new (string, object)[] { (Wash, false), (Required, null) }, Values(copy));
+
+            // The declaration writes itself as the serializer writes it, with no value when bound.
+            foreach (var declaration in copy.SchedulerDeclarations.Cast<SchedulerDeclaration<bool?>>())
+            {
+                StringBuilder expected = new StringBuilder(), own = new StringBuilder();
+                using (var writer = XmlWriter.Create(expected))
+                    SchedulerDeclarationXmlSerializer.WriteXml(writer, declaration);
+                using (var writer = XmlWriter.Create(own))
+                {
+                    writer.WriteStartElement("SchedulerDeclaration");
+                    declaration.WriteXml(writer);
+                    writer.WriteEndElement();
+                }
+                Assert.Equal(expected.ToString(), own.ToString());
+            }
         }
 
         [Theory]
