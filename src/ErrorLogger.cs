@@ -891,7 +891,7 @@ namespace Telbezo.Palplus.SampleLibrary
 
         public void AddOverlapMissingReleaseError(ISourceBounds bounds)
         {
-            this.AddValidatingNodeError(bounds, "Allocate() must be called before this call");
+            this.AddValidatingNodeError(bounds, "Release() is missing after this call");
         }
 
         public void AddOverlapTooManySetBusy(ISourceBounds bounds)
@@ -1020,9 +1020,9 @@ namespace Telbezo.Palplus.SampleLibrary
             }
 
             string message;
-            // true produces the "already queued" text. false produces the text for the same Sample
+            // false produces the "already queued" text. true produces the text for the same Sample
             // ID passed more than once by the given client.
-            if (withinPassedList)
+            if (!withinPassedList)
             {
                 message =
                     string.Format(CultureInfo.InvariantCulture,

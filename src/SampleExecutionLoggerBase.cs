@@ -490,9 +490,10 @@ namespace Telbezo.Palplus.SampleLibrary
         {
             var directoryInfo = new DirectoryInfo(directoryName);
 
-            // Oldest files by creation time are deleted until the count falls to logsToKeep. With
-            // logsToKeep 3, five files lose their two oldest, and exactly three files lose only
-            // the oldest. A file whose delete throws IOException still counts as removed.
+            // Oldest files by creation time are deleted until the count falls below logsToKeep,
+            // leaving room for the new log. With logsToKeep 3, five files lose their three oldest,
+            // and exactly three files lose only the oldest. A file whose delete throws IOException
+            // still counts as removed.
             if (directoryInfo.GetFiles().GetLength(0) >= logsToKeep)
             {
                 IOrderedEnumerable<FileInfo> veryOldFiles = directoryInfo.GetFiles().OrderBy(p => p.CreationTime);
@@ -509,7 +510,7 @@ namespace Telbezo.Palplus.SampleLibrary
                         //Ignore
                     }
                     numberOfVeryOldFiles--;
-                    if (numberOfVeryOldFiles <= logsToKeep)
+                    if (numberOfVeryOldFiles < logsToKeep)
                     {
                         break;
                     }

@@ -81,12 +81,12 @@ namespace Telbezo.Palplus.SampleLibrary
 
         protected override FileInfo DoCloseLog(String executionLogFileName) {
 
-            // Runs before the lock and before writing, so the file for a refused sample reports
-            // runtime internal errors as validation errors.
-            SetCorrectInternalErrors(finalState, errorList);
-
             lock (syncObject)
             {
+                // Runs before writing, so the file for a refused sample reports runtime internal
+                // errors as validation errors.
+                SetCorrectInternalErrors(finalState, errorList);
+
                 // The truncation flag is true once the list holds capacity lines, even if none has
                 // been dropped yet.
                 var executionLogData = new ExecutionLogData(finalState, logList, capacity <= logList.Count, summaryList, hasErrors, errorList, returnValue, times, fakeInjectionPerformed, sampleSkipped, sequenceAborted);

@@ -18,6 +18,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
       /// both read and write it.
       /// </summary>
       volatile bool fired;
+      readonly object firedLock = new object();
       readonly AsyncCallback asyncCallback;
 
       /// <summary>
@@ -52,14 +53,14 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
          this.Callback();
 
          // never actually fire the timer
-         if (this.timer != null)
+         var timerToDispose = this.timer;
+         if (timerToDispose != null)
          {
             // Change is called before Dispose to stop a pending fire. Nulling the field makes
             // later ChangeTimer and OnTimerFires calls skip the timer.
             try
             {
-               var timerToDispose = this.timer;
-               this.timer.Change(Timeout.Infinite, Timeout.Infinite);
+               timerToDispose.Change(Timeout.Infinite, Timeout.Infinite);
                this.timer = null;
                timerToDispose.Dispose();
             }
@@ -81,13 +82,21 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
       {
          logger.Debug(string.Format("ChangeTimer(newDurataion={0}s.)", newDuration));
 
-         if (this.timer != null)
+         var timerToChange = this.timer;
+         if (timerToChange != null)
          {
             // enable timer to fire the callback
             this.fired = false;
             // This clears the flag so the rearmed timer can run the callback again. Once the timer
             // has fired or been disabled, the field is null and this does nothing.
-            this.timer.Change(1000 * newDuration, Timeout.Infinite);
+            try
+            {
+               timerToChange.Change(1000 * newDuration, Timeout.Infinite);
+            }
+            catch (ObjectDisposedException)
+            {
+               // the timer fired or was disabled meanwhile: nothing to change.
+            }
          }
       }
 
@@ -98,9 +107,14 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
       {
          // The flag limits the callback to one run per arming, whether it is triggered by the
          // timer or by DisableTimer. The callback receives a null IAsyncResult.
-         if (!this.fired)
+         bool run;
+         lock (this.firedLock)
          {
+            run = !this.fired;
             this.fired = true;
+         }
+         if (run)
+         {
             logger.Debug(string.Format("Single-shot-timer triggering callback"));
             this.asyncCallback(null);
          }
