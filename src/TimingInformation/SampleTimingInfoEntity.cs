@@ -216,6 +216,10 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
             }
 
             reader.Read();
+
+            // The end tag of this element too, so the reader is left after it, as XmlSerializer
+            // expects when the entity is a member of another type.
+            reader.ReadEndElement();
         }
 
         /// <summary>
@@ -268,10 +272,6 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
             SampleTimingInfoEntity entity = new SampleTimingInfoEntity();
 
             entity.ReadXml(reader);
-
-            // Read end element if empty-element flag is not set for SampleTimingInfo element
-            // === Attempt to read past the end of the content causes an XmlException ===
-            reader.ReadEndElement();
 
             return entity;
         }

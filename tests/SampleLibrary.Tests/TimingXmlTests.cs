@@ -49,5 +49,23 @@ namespace Telbezo.Palplus.SampleLibrary.Tests
             Assert.Equal(new object[] { ActionBlockType.SetBusy, ResourceType.Analyzer, "GC1", 308, 300, "RunTime" },
                 new object[] { blocks[1].Type, blocks[1].ResourceType, blocks[1].ResourceName, blocks[1].Duration, blocks[1].PrimaryDuration, blocks[1].SampleListDurationParamName });
         }
+
+        [XmlRoot(Namespace = "http://pal.example/pal3/api/v1/")]
+        public class Holder
+        {
+            public SampleTimingInfoEntity SampleTimingInfoEntity;
+            public string After;
+        }
+
+        [Fact]
+        public void SampleTimingAsAMemberLeavesTheNextMemberReadable()
+        {
+            var serializer = new XmlSerializer(typeof(Holder));
+            var text = new StringWriter();
+            serializer.Serialize(text, new Holder { SampleTimingInfoEntity = new SampleTimingInfoEntity { StartTime = 5 }, After = "next" });
+
+            var read = (Holder)serializer.Deserialize(new StringReader(text.ToString()));
+            Assert.Equal(new object[] { 5, "next" }, new object[] { read.SampleTimingInfoEntity.StartTime, read.After });
+        }
     }
 }
