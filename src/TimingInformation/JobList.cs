@@ -368,6 +368,10 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
         jobs.RemoveRange(startIndex, count);
         UpdateActionBlocks(null, CollectionChangeAction.Refresh);
       }
+
+      // As in Remove, raised outside the lock and only if jobs were removed.
+      if (count > 0)
+        NotifyJobListChanged();
     }
 
     /// <summary>

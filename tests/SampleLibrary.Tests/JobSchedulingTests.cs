@@ -157,6 +157,8 @@ namespace Telbezo.Palplus.SampleLibrary.Tests
             var unassigned = ToJob("2", Timing(1));
             unassigned.ActionBlocks[0].AssignedResource = null;
             jobs.Add(unassigned);
+            var changes = 0;
+            jobs.JobListChanged += (sender, e) => changes++;
 
             if (how == "Dispose")
                 jobs.Dispose();
@@ -166,6 +168,7 @@ namespace Telbezo.Palplus.SampleLibrary.Tests
                 jobs.Clear();
 
             Assert.Empty(jobs.ActionBlocks);
+            Assert.Equal(1, changes);
             if (how != "RemoveRange")
                 Assert.Equal(new[] { int.MaxValue }, robot.AvailableTimeSlots.TimeSlices[0].Select(s => s.Duration));
         }
