@@ -108,7 +108,8 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
                     throw new PalIllegalStateException("This instance is a clone - can't expand overlapping waits!");
                 }
 
-                duration = oldDuration.Value;
+                // Through the property, so listeners are told of the change as when coalescing.
+                Duration = oldDuration.Value;
                 oldDuration = null;
                 // Requires the job's list to still hold the blocks with larger Ids. If none
                 // remains, the absorbed block is appended at the end.

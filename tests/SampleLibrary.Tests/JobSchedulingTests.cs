@@ -174,6 +174,23 @@ namespace Telbezo.Palplus.SampleLibrary.Tests
         }
 
         [Fact]
+        public void ExpandingCoalescedWaitsReportsTheRestoredDuration()
+        {
+            var job = ToJob("1", Timing());
+            var wait = (WaitOverlapActionBlock)job.ActionBlocks[1];
+            wait.WaitStartTime = 30;
+            wait.NominalWaitTime = 300;
+            job.ActionBlocks.Add(new WaitOverlapActionBlock { Id = 5, Type = ActionBlockType.WaitOverlapped, StartTime = 40, Duration = 400, WaitStartTime = 40, AssociatedJob = job });
+            var durations = new List<int>();
+            wait.DurationPropertyChanged += (sender, e) => durations.Add(e.NewValue);
+
+            wait.CoalesceOverlappingWaits();
+            wait.ExpandOverlappingWaits();
+
+            Assert.Equal(new[] { 410, 300 }, durations);
+        }
+
+        [Fact]
         public void ExecuteLocksTheResourceAndFinishUnlocksIt()
         {
             var job = ToJob("1", Timing());
