@@ -106,7 +106,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
     {
       // Builds a new list on every call, so adding to or removing from the result does not change
       // this job's blocks.
-      get { return ActionBlocks.Cast<IActionBlockTimingInformation>().ToList(); }
+      get { return ActionBlocks.ToArray().Cast<IActionBlockTimingInformation>().ToList(); }
     }
 
     /// <summary>
@@ -173,7 +173,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
 
       // Only blocks whose assigned resource is a Robot are considered. As above, a tie goes to the
       // later block.
-      foreach (var actionBlock in ActionBlocks.Where(ab => ab.AssignedResource.ResourceType == ResourceType.Robot))
+      foreach (var actionBlock in ActionBlocks.ToArray().Where(ab => ab.AssignedResource.ResourceType == ResourceType.Robot)) // Copy required because actionBlocks may grow meanwhile.
       {
         if (actionBlock.EndTime < endTime)
           continue;
@@ -193,7 +193,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
       get
       {
         // All() is true for an empty sequence, so a job with no blocks counts as done.
-        return ActionBlocks.All(actionBlock => actionBlock.State == ActionBlockState.Done);
+        return ActionBlocks.ToArray().All(actionBlock => actionBlock.State == ActionBlockState.Done);
       }
     }
 
@@ -294,7 +294,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
 
       if (includeActionBlocks)
       {
-        foreach (var actionBlock in ActionBlocks)
+        foreach (var actionBlock in ActionBlocks.ToArray()) // Copy required because actionBlocks may grow meanwhile.
         {
           // Block start and end are logged as absolute times: job StartTime plus the block's
           // relative time.
