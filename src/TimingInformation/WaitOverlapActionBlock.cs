@@ -29,8 +29,10 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
 
         public override ActionBlock Clone()
         {
-            // The copy is shallow, so it shares the absorbed-waits list with this instance.
+            // The copy is shallow, but the clone gets its own absorbed-waits list, so expanding this
+            // instance, which clears its list, does not make the clone lose its absorbed waits.
             WaitOverlapActionBlock clone = (WaitOverlapActionBlock)this.MemberwiseClone();
+            clone.coalescedOverlappingWaits = coalescedOverlappingWaits == null ? null : coalescedOverlappingWaits.ToList();
             // A clone taken while coalesced is flagged so that it can never re-insert the shared
             // absorbed waits a second time.
             clone.isCoalescedClone = IsCoalesced;
