@@ -51,8 +51,9 @@ namespace Telbezo.Palplus.SampleLibrary.Resources
         public override bool DoFakeInjection(ISampleContext sampleContext)
         {
             var delay = FakeInjectionDelay;
-            // Only a delay above 1 is waited out; a delay of 1 or less is skipped entirely.
-            if (delay > 1)
+            // As in FakeInjectionCoordinator, delays below 0.1 are skipped: 0.05 means no wait,
+            // while 0.1 waits.
+            if (delay >= 0.1)
             {
                 sampleContext.MachineLayerAccess.EmitStatusMessage(MessagesKeys.Scheduler_FakeInjection_WaitFakeInjectionDelay, sampleContext.ClientId, sampleContext.ExecutionLogger, delay);
                 var wait = sampleContext.MachineLayerAccess.CreateActivity<Wait>();

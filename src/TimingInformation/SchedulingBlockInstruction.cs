@@ -94,8 +94,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
         timingInformation.Duration += scheduledInstruction.TimingInfo.Duration;
       }
 
-      // The clone gets the default identifier "ExecutionBlock", whatever Name this instance has.
-      var clone = new SchedulingBlockInstruction(clonedChildren)  { TimingInfo = timingInformation };
+      var clone = new SchedulingBlockInstruction(clonedChildren, Name)  { TimingInfo = timingInformation };
 
       return clone;
     }

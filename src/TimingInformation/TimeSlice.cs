@@ -109,10 +109,9 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
     /// <returns><see langword="true"/>, if overlapping, <see langword="false"/> otherwise.</returns>
     public bool IsOverlapping(TimeSlice other)
     {
-      // Only checks that the other slice's start lies within this slice, with both ends inclusive,
-      // so the test is not symmetric. Example: this 10–20 and other 5–15 give false, while other
-      // 20–25 gives true.
-      return other.StartTime >= StartTime && other.StartTime <= (StartTime + Duration);
+      // Each slice starts no later than the other ends, with both ends inclusive, so the test is
+      // symmetric. Example: this 10–20 and other 5–15 give true, and other 20–25 gives true too.
+      return other.StartTime <= (StartTime + Duration) && StartTime <= (other.StartTime + other.Duration);
     }
 
     /// <summary>
@@ -171,9 +170,9 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
 
       if (IsOverlapping(other))
       {
-        // Distance from the other's start to this slice's end, ignoring where the other ends.
-        // Example: this 10–30 and other 25–40 give 5, and other 12–14 gives 18.
-        overlapping = this.EndTime - other.StartTime;
+        // From the later start to the earlier end. Example: this 10–30 and other 25–40 give 5,
+        // and other 12–14 gives 2.
+        overlapping = Math.Min(this.EndTime, other.EndTime) - Math.Max(this.StartTime, other.StartTime);
       }
 
       return overlapping;
