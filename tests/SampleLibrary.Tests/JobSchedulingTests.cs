@@ -157,6 +157,8 @@ namespace Telbezo.Palplus.SampleLibrary.Tests
             var unassigned = ToJob("2", Timing(1));
             unassigned.ActionBlocks[0].AssignedResource = null;
             jobs.Add(unassigned);
+            var changes = 0;
+            jobs.JobListChanged += (sender, e) => changes++;
 
             if (how == "Dispose")
                 jobs.Dispose();
@@ -166,8 +168,26 @@ namespace Telbezo.Palplus.SampleLibrary.Tests
                 jobs.Clear();
 
             Assert.Empty(jobs.ActionBlocks);
+            Assert.Equal(1, changes);
             if (how != "RemoveRange")
                 Assert.Equal(new[] { int.MaxValue }, robot.AvailableTimeSlots.TimeSlices[0].Select(s => s.Duration));
+        }
+
+        [Fact]
+        public void ExpandingCoalescedWaitsReportsTheRestoredDuration()
+        {
+            var job = ToJob("1", Timing());
+            var wait = (WaitOverlapActionBlock)job.ActionBlocks[1];
+            wait.WaitStartTime = 30;
+            wait.NominalWaitTime = 300;
+            job.ActionBlocks.Add(new WaitOverlapActionBlock { Id = 5, Type = ActionBlockType.WaitOverlapped, StartTime = 40, Duration = 400, WaitStartTime = 40, AssociatedJob = job });
+            var durations = new List<int>();
+            wait.DurationPropertyChanged += (sender, e) => durations.Add(e.NewValue);
+
+            wait.CoalesceOverlappingWaits();
+            wait.ExpandOverlappingWaits();
+
+            Assert.Equal(new[] { 410, 300 }, durations);
         }
 
         [Fact]
