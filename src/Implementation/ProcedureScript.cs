@@ -39,6 +39,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
 
             if (this.ParseScript(context, out parsedData))
             {
+                this.ParsedScript?.Dispose();
                 this.ParsedScript = parsedData;
                 // The original text is restored on both outcomes, so the wrapper never stays in
                 // PlainTextScript.

@@ -130,6 +130,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
             {
                 // ParsedScript is replaced and flagged only on success. A failed parse leaves the
                 // previous value in place.
+                this.ParsedScript?.Dispose();
                 this.ParsedScript = data;
                 this.ParsedScript.IsParsed = true;
 

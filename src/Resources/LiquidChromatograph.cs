@@ -115,8 +115,8 @@ namespace Telbezo.Palplus.SampleLibrary.Resources
 
 		/// <summary>
 		/// The configuration is valid only if Ready resolves to an InputSignal with a Source value,
-		/// at least one Injected signal is set, and at least one of their output signals has a
-		/// Destination value. On an exception this returns false and configurationError stays
+		/// at least one Injected signal is set, each resolves to an OutputSignal, and at least one
+		/// of them has a Destination value. On an exception this returns false and configurationError stays
 		/// empty, so the cause is only in the log.
 		/// </summary>
 		public override bool CheckConfiguration(out string configurationError)
@@ -171,7 +171,7 @@ namespace Telbezo.Palplus.SampleLibrary.Resources
 
 					if (this.Injected1 != null)
 					{
-						if (!outputSignals.Exists(inputSignal => inputSignal.ObjectId == this.Injected1.ObjectId))
+						if (!outputSignals.Exists(inputSignal => inputSignal?.ObjectId == this.Injected1.ObjectId))
 						{
 							outputSignals.Add(this.GetOutputSignal(this.Injected1));
 						}
@@ -179,7 +179,7 @@ namespace Telbezo.Palplus.SampleLibrary.Resources
 
 					if (this.Injected2 != null)
 					{
-						if (!outputSignals.Exists(inputSignal => inputSignal.ObjectId == this.Injected2.ObjectId))
+						if (!outputSignals.Exists(inputSignal => inputSignal?.ObjectId == this.Injected2.ObjectId))
 						{
 							outputSignals.Add(this.GetOutputSignal(this.Injected2));
 						}
@@ -187,7 +187,7 @@ namespace Telbezo.Palplus.SampleLibrary.Resources
 
 					if (this.Injected3 != null)
 					{
-						if (!outputSignals.Exists(inputSignal => inputSignal.ObjectId == this.Injected3.ObjectId))
+						if (!outputSignals.Exists(inputSignal => inputSignal?.ObjectId == this.Injected3.ObjectId))
 						{
 							outputSignals.Add(this.GetOutputSignal(this.Injected3));
 						}
@@ -195,10 +195,16 @@ namespace Telbezo.Palplus.SampleLibrary.Resources
 
 					if (this.Injected4 != null)
 					{
-						if (!outputSignals.Exists(inputSignal => inputSignal.ObjectId == this.Injected4.ObjectId))
+						if (!outputSignals.Exists(inputSignal => inputSignal?.ObjectId == this.Injected4.ObjectId))
 						{
 							outputSignals.Add(this.GetOutputSignal(this.Injected4));
 						}
+					}
+
+					if (outputSignals.Contains(null))
+					{
+						configurationError = string.Format("Could not create the configured {0}.Injected OutputSignal machineobject", this.Name);
+						return false;
 					}
 
 					// Fails when no distinct output signal has a Destination holding a value.
