@@ -32,13 +32,16 @@ namespace GoldParser
         /// </summary>
         public static Symbol Of(string text)
         {
-            Symbol symbol;
-            if (!fixedTexts.TryGetValue(text, out symbol))
+            lock (fixedTexts)
             {
-                symbol = new Symbol(text.ToLowerInvariant(), true);
-                fixedTexts.Add(text, symbol);
+                Symbol symbol;
+                if (!fixedTexts.TryGetValue(text, out symbol))
+                {
+                    symbol = new Symbol(text.ToLowerInvariant(), true);
+                    fixedTexts.Add(text, symbol);
+                }
+                return symbol;
             }
-            return symbol;
         }
 
         public override string ToString()
