@@ -562,7 +562,7 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
 
             foreach (Argument argument in functionCall.Call.Arguments.List)
             {
-                IParameterDescription los = functionCall.Call.ActivityDescription.GetParameterDescription(argument.ParameterName.String);
+                IParameterDescription parameterDescription = functionCall.Call.ActivityDescription.GetParameterDescription(argument.ParameterName.String);
                 argument.ArgumentExpression.Visit(this, null);
 
                 if (sb.Length > 0)
@@ -575,14 +575,14 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
                     // For a Set parameter a string is an option name mapped through EnumValues,
                     // and any other value is used as is. The continue skips the checks below even
                     // when the value type matches none of the four branches.
-                    if (Type.ToDataType(los) == "Set")
+                    if (Type.ToDataType(parameterDescription) == "Set")
                     {
-                        if (los.ValueType == typeof(int))
+                        if (parameterDescription.ValueType == typeof(int))
                         {
                             int value;
                             if (argument.ArgumentExpression.Value is string)
                             {
-                                value = (int)los.EnumValues.GetValueByOptionName((string)argument.ArgumentExpression.Value);
+                                value = (int)parameterDescription.EnumValues.GetValueByOptionName((string)argument.ArgumentExpression.Value);
                             }
                             else
                             {
@@ -591,12 +591,12 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
                             activity.SetValue<int>(argument.ParameterName.String, value);
                             sb.Append(argument.ParameterName.String).Append("=").Append(value);
                         }
-                        else if (los.ValueType == typeof(double))
+                        else if (parameterDescription.ValueType == typeof(double))
                         {
                             double value;
                             if (argument.ArgumentExpression.Value is string)
                             {
-                                value = (double)los.EnumValues.GetValueByOptionName((string)argument.ArgumentExpression.Value);
+                                value = (double)parameterDescription.EnumValues.GetValueByOptionName((string)argument.ArgumentExpression.Value);
                             }
                             else
                             {
@@ -605,13 +605,13 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
                             activity.SetValue<double>(argument.ParameterName.String, value);
                             sb.Append(argument.ParameterName.String).Append("=").Append(value);
                         }
-                        else if (los.ValueType == typeof(bool))
+                        else if (parameterDescription.ValueType == typeof(bool))
                         {
                             bool value;
 
                             if (argument.ArgumentExpression.Value is string)
                             {
-                                value = (bool)los.EnumValues.GetValueByOptionName((string)argument.ArgumentExpression.Value);
+                                value = (bool)parameterDescription.EnumValues.GetValueByOptionName((string)argument.ArgumentExpression.Value);
                             }
                             else
                             {
@@ -621,9 +621,9 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
                             activity.SetValue<bool>(argument.ParameterName.String, value);
                             sb.Append(argument.ParameterName.String).Append("=").Append(value);
                         }
-                        else if (los.ValueType == typeof(string))
+                        else if (parameterDescription.ValueType == typeof(string))
                         {
-                            string value = (string)los.EnumValues.GetValueByOptionName((string)argument.ArgumentExpression.Value);
+                            string value = (string)parameterDescription.EnumValues.GetValueByOptionName((string)argument.ArgumentExpression.Value);
                             activity.SetValue<string>(argument.ParameterName.String, value);
                             sb.Append(argument.ParameterName.String).Append("=").Append(value);
                         }
@@ -635,13 +635,13 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
                     // parameter type is a type error.
                     if (argument.ArgumentExpression.DataType == "Integer")
                     {
-                        if (los.ValueType == typeof(double))
+                        if (parameterDescription.ValueType == typeof(double))
                         {
                             double value = Convert.ToDouble(argument.ArgumentExpression.Value, CultureInfo.InvariantCulture);
                             activity.SetValue<double>(argument.ParameterName.String, value);
                             sb.Append(argument.ParameterName.String).Append("=").Append(value);
                         }
-                        else if (los.ValueType == typeof(int))
+                        else if (parameterDescription.ValueType == typeof(int))
                         {
                             int value = Convert.ToInt32(argument.ArgumentExpression.Value, CultureInfo.InvariantCulture);
                             activity.SetValue<int>(argument.ParameterName.String, value);
@@ -651,10 +651,10 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
                         else
                         {
                             Environment.ErrorLogger.AddWrongTypeError(argument.ParameterName.Bounds, argument.ArgumentExpression.Value.GetType().ToString(), "Integer");
-                            throw new PalActivityRuntimeError(string.Format(CultureInfo.InvariantCulture, "Type mismatch in parameter '{0}' of call '{1}'. Expected Integer, got '{2}'.", argument.ParameterName.String, functionCall.Call.Identifier.String, los.ValueType),
+                            throw new PalActivityRuntimeError(string.Format(CultureInfo.InvariantCulture, "Type mismatch in parameter '{0}' of call '{1}'. Expected Integer, got '{2}'.", argument.ParameterName.String, functionCall.Call.Identifier.String, parameterDescription.ValueType),
                                                         PalError.Group72_Scheduler_TypeNotImplemented,
                                                         MessagesKeys.Scheduler_TypeNotImplemented,
-                                                        los.ValueType);
+                                                        parameterDescription.ValueType);
 
                         }
 
@@ -718,7 +718,7 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
                     {
                         mor = null;
                     }
-                    if (mor == null && los.IsMandatory)
+                    if (mor == null && parameterDescription.IsMandatory)
                     {
                         DoErrorHandlingWhenMandatoryParameterIsNull(activity.Name, argument.ParameterName.String);
                     }
