@@ -328,12 +328,12 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
 
             // resourceStr is never null, because GetResourceString assigns string.Empty before
             // anything else.
-            bool res = GetResourceString(keyArgumentValue, out string resourceStr, args.ToArray());
-            Argument sourceArg = call.Arguments.List.FirstOrDefault(p => p.IsNamedArgument() && p.ParameterName.String == "duration");
+            bool isResolved = GetResourceString(keyArgumentValue, out string resourceStr, args.ToArray());
+            Argument durationArg = call.Arguments.List.FirstOrDefault(p => p.IsNamedArgument() && p.ParameterName.String == "duration");
 
-            if (sourceArg != null)
+            if (durationArg != null)
             {
-                Quantity dynamicDisplayDuration = (Quantity)sourceArg.ArgumentExpression.Value;
+                Quantity dynamicDisplayDuration = (Quantity)durationArg.ArgumentExpression.Value;
                 // ValueSI is in seconds for a duration, so 2.5 s becomes 2500 ms; the cast
                 // truncates, so 0.0009 s becomes 0 ms.
                 dynamicDisplayDurationInMs = (int)(dynamicDisplayDuration.ValueSI * 1000);
@@ -348,7 +348,7 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
             // warning.
             if (resourceStr.Length > 0)
             {
-                if (res)
+                if (isResolved)
                 {
                     Environment.ExecutionLogger.Status(resourceStr);
                 }
@@ -850,12 +850,12 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
         /// </summary>
         private string GetNamedArgumentStringValue(Call call, string argumentName)
         {
-            string string1 = string.Empty;
+            string stringValue = string.Empty;
             if (HasNamedArgument(call, argumentName))
             {
                 if (GetNamedArgumentValue(call, argumentName) is string)
                 {
-                    string1 = (string)GetNamedArgumentValue(call, argumentName);
+                    stringValue = (string)GetNamedArgumentValue(call, argumentName);
                 }
                 else
                 {
@@ -867,7 +867,7 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
                 throw new PalInvalidOperationException(string.Format(CultureInfo.InvariantCulture, "Argument '{0}' not found during execution", argumentName));
             }
 
-            return string1;
+            return stringValue;
         }
 
         private bool HasNamedArgument(Call call, string argumentName)
