@@ -269,7 +269,7 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
             // throwing so the same request is not raised twice.
             if (Environment.AbortRequested && !Environment.CriticalSection)
             {
-                Exception ex = Environment.AbortRequest == AbortRequest.Intrinsic ? (Exception) new PalIntrinsicAbortActivityException() : new PalUserAbortActivityException();
+                Exception ex = Environment.AbortRequest == AbortRequest.Intrinsic ? new PalIntrinsicAbortActivityException() : new PalUserAbortActivityException();
                 Environment.AbortRequest = AbortRequest.None;
                 throw ex;
             }
@@ -459,7 +459,7 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
             // request stays pending inside a critical section.
             if (Environment.AbortRequested && !Environment.CriticalSection)
             {
-                Exception ex = (Environment.AbortRequest == AbortRequest.Intrinsic) ? (Exception)new PalIntrinsicAbortActivityException() : new PalUserAbortActivityException();
+                Exception ex = (Environment.AbortRequest == AbortRequest.Intrinsic) ? new PalIntrinsicAbortActivityException() : new PalUserAbortActivityException();
                 Environment.AbortRequest = AbortRequest.None;
                 throw ex;
             }
