@@ -651,9 +651,9 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
 
             var argumentString = new StringBuilder();
             int count = call.Arguments.List.Count;
-            for (var o = 0; o < count; o++)
+            for (var index = 0; index < count; index++)
             {
-                var argument = call.Arguments.List[o];
+                var argument = call.Arguments.List[index];
                 argument.ArgumentExpression.Visit(this);
 
                 // The range check uses the evaluated argument value, before any enumeration or
@@ -716,16 +716,16 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
                     // own unit is not carried over.
                     if (argument.Parameter.DataType != Data.Percentage)
                     {
-                        double advancedValue;
+                        double numericValue;
                         if(argument.ArgumentExpression.Value is Quantity)
                         {
-                            advancedValue = Convert.ToDouble(((Quantity)argument.ArgumentExpression.Value).ValueUnit);
+                            numericValue = Convert.ToDouble(((Quantity)argument.ArgumentExpression.Value).ValueUnit);
                         }
                         else
                         {
-                            advancedValue = Convert.ToDouble(argument.ArgumentExpression.Value);
+                            numericValue = Convert.ToDouble(argument.ArgumentExpression.Value);
                         }
-                        argument.ArgumentExpression.Value = new Quantity(advancedValue, argument.Parameter.Description.Unit.SIUnitSymbol);
+                        argument.ArgumentExpression.Value = new Quantity(numericValue, argument.Parameter.Description.Unit.SIUnitSymbol);
                     }
                 }
                 else if (argument.ArgumentExpression.DataType == Data.Integer)
@@ -786,7 +786,7 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
                 // ". Example: P(A = 1, B = 2).
                 argumentString.AppendFormat(CultureInfo.InvariantCulture, "{0} = {1}", argument.ParameterName.String,
                                             argument.ArgumentExpression.ValueToString());
-                if (o < count - 1)
+                if (index < count - 1)
                 {
                     argumentString.Append(", ");
                 }
@@ -809,15 +809,15 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
 
             var callSignature = string.Format(CultureInfo.InvariantCulture, "{0}({1})", call.Identifier.String, argumentString);
             // "Function" is logged only when Type is exactly Function|Procedure.
-            var nameAndVariableValues = call.Type == (CallType.Function | CallType.Procedure) ? "Function" : "Procedure";
+            var callKind = call.Type == (CallType.Function | CallType.Procedure) ? "Function" : "Procedure";
 
-            Environment.ExecutionLogger.Info(string.Format(CultureInfo.InvariantCulture, "{0} called: '{1}'", nameAndVariableValues, callSignature));
+            Environment.ExecutionLogger.Info(string.Format(CultureInfo.InvariantCulture, "{0} called: '{1}'", callKind, callSignature));
 
             // The whole body runs before this returns. A function's result is read afterwards by
             // VisitFunctionCall from the last statement of this body.
             call.ProcedureDeclaration.StatementBody.Visit(this);
 
-            Environment.ExecutionLogger.Info(string.Format(CultureInfo.InvariantCulture, "{0} finished: '{1}'", nameAndVariableValues,
+            Environment.ExecutionLogger.Info(string.Format(CultureInfo.InvariantCulture, "{0} finished: '{1}'", callKind,
                                         call.Identifier.String));
             return null;
         }
@@ -1283,8 +1283,8 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
             forStatement.HighExpression.Visit(this);
 
             // Start, end and step must each evaluate to a boxed int, or the cast fails.
-            var minValue = (int)forStatement.Assignement.Expression.Value;
-            var maxValue = (int)forStatement.HighExpression.Value;
+            var startValue = (int)forStatement.Assignement.Expression.Value;
+            var endValue = (int)forStatement.HighExpression.Value;
             var step = 1;
 
             if (forStatement.OptionalStepExpression != null)
@@ -1297,30 +1297,30 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
             // starts.
             if(step==0)
             {
-                throw new PalOperationFailedException(string.Format(CultureInfo.InvariantCulture, "Cannot execute for loop at line {0} column {1} due to step value of 0: for {2} to {3} step {4}", forStatement.Bounds.StartLine, forStatement.Bounds.StartColumn, minValue, maxValue, step));
+                throw new PalOperationFailedException(string.Format(CultureInfo.InvariantCulture, "Cannot execute for loop at line {0} column {1} due to step value of 0: for {2} to {3} step {4}", forStatement.Bounds.StartLine, forStatement.Bounds.StartColumn, startValue, endValue, step));
             }
 
             // The control variable holds the start value even when the body runs zero times.
-            int controlVariableValue = minValue;
+            int controlVariableValue = startValue;
             forStatement.Assignement.Variable.Declaration.Value = controlVariableValue;
             Environment.SetValue(forStatement.Assignement.Variable.Declaration.Description.QualifiedName,controlVariableValue);
             Environment.ExecutionLogger.Debug(string.Format(CultureInfo.InvariantCulture, "For loop started: for {0} = {1} to {2} step {3}",
-                                                        forStatement.Assignement.Variable.Name.String, minValue,
-                                                        maxValue, step));
+                                                        forStatement.Assignement.Variable.Name.String, startValue,
+                                                        endValue, step));
 
             // Both bounds are inclusive, and the sign of the step picks the direction. Example: 1
             // to 5 step 2 runs with 1, 3, 5. 5 to 1 step -2 runs with 5, 3, 1. 5 to 1 step 1 runs
             // zero times.
             if (step > 0)
             {
-                while (controlVariableValue <= maxValue)
+                while (controlVariableValue <= endValue)
                 {
                     controlVariableValue = DoLoop(forStatement, step, controlVariableValue);
                 }
             }
             else if (step < 0)
             {
-                while (controlVariableValue >= maxValue)
+                while (controlVariableValue >= endValue)
                 {
                     controlVariableValue = DoLoop(forStatement, step, controlVariableValue);
                 }
@@ -1328,7 +1328,7 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
             
             Environment.ExecutionLogger.Debug(string.Format(CultureInfo.InvariantCulture,
                                                         "For loop finished: for {0} = {1} to {2} step {3}",
-                                                        forStatement.Assignement.Variable.Name.String, minValue, maxValue,
+                                                        forStatement.Assignement.Variable.Name.String, startValue, endValue,
                                                         step));
 
             return null;
