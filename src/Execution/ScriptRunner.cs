@@ -1108,8 +1108,7 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
             // recorded even if execution then fails.
             if (activityData.ActivityName == "ChangeTool")
             {
-                var toolReference = activityData.GetValue<MachineObjectReference>("Tool");
-                Environment.AddToolUsed(toolReference);
+                Environment.AddToolUsed(activityData.GetValue<MachineObjectReference>("Tool"));
             }
             
             // execute
@@ -2235,8 +2234,7 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
                 // We have iterable containers with children for example IVialCarousel.
                 if (machineObjectDescription.HasCapability(Capability.IIndexableComposite))
                 {
-                    var valueObject = expression.ValidVolatileVialParent.Children.ElementAt(currentIndex - 1);
-                    expression.Value = valueObject;    
+                    expression.Value = expression.ValidVolatileVialParent.Children.ElementAt(currentIndex - 1);
                 }
             }
             return null;
@@ -2430,7 +2428,7 @@ namespace Telbezo.Palplus.SampleLibrary.Execution
             if (argument.ArgumentExpression is IntegerLiteralExpression)
             {
                 // Plain numbers are taken as seconds, so 90 yields 90.0.
-                return (double) OperationTypeChecker.ToSuperSetValue(typeof(double), ((IntegerLiteralExpression) argument.ArgumentExpression).Value);
+                return (double) OperationTypeChecker.ToSuperSetValue(typeof(double), argument.ArgumentExpression.Value);
             }
             if (argument.ArgumentExpression is FloatLiteralExpression)
             {
