@@ -171,7 +171,7 @@ namespace Telbezo.Palplus.SampleLibrary.Resources
 
 					if (this.Injected1 != null)
 					{
-						if (!outputSignals.Exists(inputSignal => inputSignal?.ObjectId == this.Injected1.ObjectId))
+						if (!outputSignals.Exists(outputSignal => outputSignal?.ObjectId == this.Injected1.ObjectId))
 						{
 							outputSignals.Add(this.GetOutputSignal(this.Injected1));
 						}
@@ -179,7 +179,7 @@ namespace Telbezo.Palplus.SampleLibrary.Resources
 
 					if (this.Injected2 != null)
 					{
-						if (!outputSignals.Exists(inputSignal => inputSignal?.ObjectId == this.Injected2.ObjectId))
+						if (!outputSignals.Exists(outputSignal => outputSignal?.ObjectId == this.Injected2.ObjectId))
 						{
 							outputSignals.Add(this.GetOutputSignal(this.Injected2));
 						}
@@ -187,7 +187,7 @@ namespace Telbezo.Palplus.SampleLibrary.Resources
 
 					if (this.Injected3 != null)
 					{
-						if (!outputSignals.Exists(inputSignal => inputSignal?.ObjectId == this.Injected3.ObjectId))
+						if (!outputSignals.Exists(outputSignal => outputSignal?.ObjectId == this.Injected3.ObjectId))
 						{
 							outputSignals.Add(this.GetOutputSignal(this.Injected3));
 						}
@@ -195,7 +195,7 @@ namespace Telbezo.Palplus.SampleLibrary.Resources
 
 					if (this.Injected4 != null)
 					{
-						if (!outputSignals.Exists(inputSignal => inputSignal?.ObjectId == this.Injected4.ObjectId))
+						if (!outputSignals.Exists(outputSignal => outputSignal?.ObjectId == this.Injected4.ObjectId))
 						{
 							outputSignals.Add(this.GetOutputSignal(this.Injected4));
 						}
