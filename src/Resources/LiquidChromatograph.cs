@@ -233,9 +233,9 @@ namespace Telbezo.Palplus.SampleLibrary.Resources
 		{
 			sampleContext.MachineLayerAccess.EmitStatusMessage(MessagesKeys.Scheduler_DoFakeInjection, sampleContext.ClientId, sampleContext.ExecutionLogger, injectedSignal.ObjectName);
 
-			SetSignal machineEvent = sampleContext.MachineLayerAccess.CreateActivity<SetSignal>();			
-			machineEvent.Signal.Value = injectedSignal;
-			sampleContext.MachineLayerAccess.ExecuteActivity(sampleContext.Environment.ActivitySession, machineEvent);
+			SetSignal setSignal = sampleContext.MachineLayerAccess.CreateActivity<SetSignal>();			
+			setSignal.Signal.Value = injectedSignal;
+			sampleContext.MachineLayerAccess.ExecuteActivity(sampleContext.Environment.ActivitySession, setSignal);
 
 			sampleContext.FakeInjectionPerformed = true;
 			sampleContext.ExecutionLogger.ReportFakeInjection();
