@@ -253,16 +253,16 @@ namespace Telbezo.Palplus.SampleLibrary.DtoImplementation
             if (!reader.MoveToAttribute("fakeInjectionPerformed"))
                 throw new XmlException("missing fakeInjectionPerformed attribute");
 
-            string fakeinj = reader.ReadContentAsString();
+            string fakeInjection = reader.ReadContentAsString();
             try
             {
                 // Boolean.Parse accepts "true" and "false" in any case but, unlike
                 // ReadContentAsBoolean below, rejects "1" and "0".
-                fakeInjectionPerformed = Boolean.Parse(fakeinj);
+                fakeInjectionPerformed = Boolean.Parse(fakeInjection);
             }
             catch (FormatException ex)
             {
-                throw new XmlException(string.Format(CultureInfo.InvariantCulture, "Cannot convert '{0}' to Boolean", fakeinj), ex);
+                throw new XmlException(string.Format(CultureInfo.InvariantCulture, "Cannot convert '{0}' to Boolean", fakeInjection), ex);
             }
 
             // A missing attribute leaves the flag false, so documents without it still load.
