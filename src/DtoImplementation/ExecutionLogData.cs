@@ -434,7 +434,7 @@ namespace Telbezo.Palplus.SampleLibrary.DtoImplementation
                 {
                     // A null argument is written as an empty string, so it reads back as "" rather
                     // than null.
-                    object argumentValue = argument ?? (object)string.Empty;
+                    object argumentValue = argument ?? string.Empty;
                     ParameterValueXmlSerializer.WriteXml(writer, argumentValue.GetType(), argumentValue);
                 }
                 writer.WriteEndElement();
