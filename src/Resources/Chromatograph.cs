@@ -100,11 +100,11 @@ namespace Telbezo.Palplus.SampleLibrary.Resources
                 }
 
                 isReady = value;
-                NotifiyReadyStateChanged(isReady);    
+                NotifyReadyStateChanged(isReady);    
             }
         }
 
-        private void NotifiyReadyStateChanged(bool newState)
+        private void NotifyReadyStateChanged(bool newState)
         {
             // With no subscribers, a change is only stored.
             if (StateChanged != null)
