@@ -14,7 +14,7 @@ namespace Telbezo.Palplus.SampleLibrary.SampleStatus
         {
             this.sample = sample;
             // Each subclass fixes its own state here, and State does not change afterwards within
-            // the shown code.
+            // this library.
             State = sampleState;
         }
 
