@@ -84,8 +84,7 @@ namespace Telbezo.Palplus.SampleLibrary.Resources
         /// </summary>
         public int AllocateResource(ref TimeSlice timeslice)
         {
-            int allocatedIndex = -1;
-            allocatedIndex = this.availableTimeSlots.AllocateTimeSlot(timeslice);
+            int allocatedIndex = this.availableTimeSlots.AllocateTimeSlot(timeslice);
 
             if (allocatedIndex == -1)
             {
