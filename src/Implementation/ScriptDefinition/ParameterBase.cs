@@ -77,7 +77,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation.ScriptDefinition
         bool IParameterContainer.TryGetValue<T>(string parameterName, out T value)
         {
             // Read paths never touch IsDirty.
-            return ParameterContainerUtility.TryGetValue((IParameterDescriptionContainer)this, this.parameters, parameterName, out value);
+            return ParameterContainerUtility.TryGetValue(this, this.parameters, parameterName, out value);
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation.ScriptDefinition
         /// <returns>The value of the parameter.</returns>
         public T GetValue<T>(string parameterName) where T : IComparable<T>, IEquatable<T>
         {
-            return ParameterContainerUtility.GetValue<T>((IParameterDescriptionContainer)this, this.parameters, parameterName);
+            return ParameterContainerUtility.GetValue<T>(this, this.parameters, parameterName);
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation.ScriptDefinition
         /// <returns>The value of the parameter.</returns>
         public object GetValue(string parameterName)
         {
-            return ParameterContainerUtility.GetValue((IParameterDescriptionContainer)this, this.parameters, parameterName);
+            return ParameterContainerUtility.GetValue(this, this.parameters, parameterName);
         }
 
         /// <summary>
@@ -108,12 +108,12 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation.ScriptDefinition
         /// <returns>The value of the parameter.</returns>
         public Quantity GetQuantity(string parameterName)
         {
-            return ParameterContainerUtility.GetQuantity((IParameterDescriptionContainer)this, this.parameters, parameterName);
+            return ParameterContainerUtility.GetQuantity(this, this.parameters, parameterName);
         }
 
         bool IParameterContainer.TryGetQuantity(string parameterName, out Quantity quantity)
         {
-            return ParameterContainerUtility.TryGetQuantity((IParameterDescriptionContainer)this, this.parameters, parameterName, out quantity);
+            return ParameterContainerUtility.TryGetQuantity(this, this.parameters, parameterName, out quantity);
         }
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation.ScriptDefinition
         /// <param name="value">The new parameter value.</param>
         public void SetValue(string parameterName, object value)
         {
-            ParameterContainerUtility.SetValue((IParameterDescriptionContainer)this, this.parameters, parameterName, value);
+            ParameterContainerUtility.SetValue(this, this.parameters, parameterName, value);
             this.IsDirty = true;
         }
 
@@ -134,7 +134,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation.ScriptDefinition
         /// <param name="value">The new parameter value.</param>
         public void SetQuantity(string parameterName, Quantity value)
         {
-            ParameterContainerUtility.SetQuantity((IParameterDescriptionContainer)this, this.parameters, parameterName, value);
+            ParameterContainerUtility.SetQuantity(this, this.parameters, parameterName, value);
             this.IsDirty = true;    
         }
 
@@ -146,7 +146,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation.ScriptDefinition
         /// <param name="value">The new parameter value.</param>
         public void SetValue<T>(string parameterName, T value) where T : IComparable<T>, IEquatable<T>
         {
-            ParameterContainerUtility.SetValue<T>((IParameterDescriptionContainer)this, this.parameters, parameterName, value);
+            ParameterContainerUtility.SetValue<T>(this, this.parameters, parameterName, value);
             this.IsDirty = true;
         }
     }
