@@ -2,7 +2,6 @@ using System.IO;
 using Telbezo.Palplus.Base.Exceptions;
 using Telbezo.Palplus.SampleLibrary.AbstractSyntaxTree;
 using Telbezo.Palplus.SampleLibrary.ContextAnalysis;
-using ParseNode = Telbezo.Palplus.SampleLibrary.AbstractSyntaxTree.Node;
 
 namespace Telbezo.Palplus.SampleLibrary.Implementation
 {
@@ -38,7 +37,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
             // not count.
             var currentErrorCount = context.Environment.ErrorLogger.ErrorCount;
             var validationVisitor = new ValidationVisitor(context.Environment);
-            var rootNode = (ParseNode)palScript.ParsedScript.SyntaxTree.Root;
+            var rootNode = palScript.ParsedScript.SyntaxTree.Root;
             try
             {
                 rootNode.Visit(validationVisitor, null);

@@ -74,7 +74,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
 
             var stringBuilder = new StringWriter(CultureInfo.InvariantCulture);
             var printer = new PrinterVisitor(stringBuilder);
-            var rootNode = (Node)ParsedScript.SyntaxTree.Root;
+            var rootNode = ParsedScript.SyntaxTree.Root;
             rootNode.Visit(printer, null);
             return stringBuilder.ToString();
         }
