@@ -32,7 +32,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
         /// <summary>
         /// The saved instructions.
         /// </summary>
-        private readonly IDictionary<int, IEnumerable<ISchedulingInstruction>> schedulingIinstructions = new Dictionary<int, IEnumerable<ISchedulingInstruction>>();
+        private readonly IDictionary<int, IEnumerable<ISchedulingInstruction>> schedulingInstructions = new Dictionary<int, IEnumerable<ISchedulingInstruction>>();
 
         #endregion
 
@@ -149,10 +149,10 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
         /// <value>
         /// The collection of <see cref="ISchedulingInstruction"/> for this sample.
         /// </value>
-        public IEnumerable<ISchedulingInstruction> Instructions => schedulingIinstructions.Values.SelectMany(collection => collection);
+        public IEnumerable<ISchedulingInstruction> Instructions => schedulingInstructions.Values.SelectMany(collection => collection);
 
         /// <summary>
-        /// Adds the specified instructions to <see cref="schedulingIinstructions" />.
+        /// Adds the specified instructions to <see cref="schedulingInstructions" />.
         /// </summary>
         /// <param name="key">The key.</param>
         /// <param name="instructions">The instructions.</param>
@@ -160,26 +160,26 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
         {
             // Dictionary.Add throws ArgumentException when the key is already present, so each key
             // can be added only once.
-            schedulingIinstructions.Add(key, instructions);
+            schedulingInstructions.Add(key, instructions);
         }
 
         /// <summary>
         /// Gets the instructions.
         /// </summary>
         /// <param name="key">The key.</param>
-        /// <param name="instructions">The schedulingIinstructions.</param>
+        /// <param name="instructions">The schedulingInstructions.</param>
         /// <returns></returns>
         public bool TryGet(int key, out IEnumerable<ISchedulingInstruction> instructions)
         {
             // When the key is missing, the out value is null and the method returns false.
             instructions = null;
 
-            if (!schedulingIinstructions.ContainsKey(key))
+            if (!schedulingInstructions.ContainsKey(key))
             {
                 return false;
             }
 
-            instructions = schedulingIinstructions[key];
+            instructions = schedulingInstructions[key];
 
             return true;
         }
@@ -235,7 +235,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
 
             if (Instructions != null)
             {
-                foreach (var entry in schedulingIinstructions)
+                foreach (var entry in schedulingInstructions)
                 {
                     var untyped = new List<ISchedulingInstruction>();
 
@@ -275,7 +275,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
                 ErrorLogger?.Dispose();
                 ExecutionLogger?.Dispose();
                 // After disposal Instructions yields nothing, and both loggers have been disposed.
-                schedulingIinstructions?.Clear();
+                schedulingInstructions?.Clear();
             }
 
             disposed = true;

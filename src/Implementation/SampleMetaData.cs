@@ -49,42 +49,42 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
         /// <value>
         /// The collection of <see cref="ISchedulingInstruction"/> for this sample.
         /// </value>
-        public IEnumerable<ISchedulingInstruction> Instructions => schedulingIinstructions.Values.SelectMany(collection => collection);
+        public IEnumerable<ISchedulingInstruction> Instructions => schedulingInstructions.Values.SelectMany(collection => collection);
 
         #region ISchedulingInstructionContainer
 
         /// <summary>
         /// The saved instructions.
         /// </summary>
-        private readonly IDictionary<int, IEnumerable<ISchedulingInstruction>> schedulingIinstructions = new Dictionary<int, IEnumerable<ISchedulingInstruction>>();
+        private readonly IDictionary<int, IEnumerable<ISchedulingInstruction>> schedulingInstructions = new Dictionary<int, IEnumerable<ISchedulingInstruction>>();
 
         /// <summary>
-        /// Adds the specified instructions to <see cref="schedulingIinstructions" />.
+        /// Adds the specified instructions to <see cref="schedulingInstructions" />.
         /// </summary>
         /// <param name="key">The key.</param>
         /// <param name="instructions">The instructions.</param>
         public void Add(int key, IEnumerable<ISchedulingInstruction> instructions)
         {
             // A duplicate key throws ArgumentException from Dictionary.Add.
-            schedulingIinstructions.Add(key, instructions);
+            schedulingInstructions.Add(key, instructions);
         }
 
         /// <summary>
         /// Gets the instructions.
         /// </summary>
         /// <param name="key">The key.</param>
-        /// <param name="instructions">The schedulingIinstructions.</param>
+        /// <param name="instructions">The schedulingInstructions.</param>
         /// <returns></returns>
         public bool TryGet(int key, out IEnumerable<ISchedulingInstruction> instructions)
         {
             instructions = null;
 
-            if (!schedulingIinstructions.ContainsKey(key))
+            if (!schedulingInstructions.ContainsKey(key))
             {
                 return false;
             }
 
-            instructions = schedulingIinstructions[key];
+            instructions = schedulingInstructions[key];
 
             return true;
         }
@@ -118,7 +118,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
 
             if (Instructions != null)
             {
-                foreach (var entry in schedulingIinstructions)
+                foreach (var entry in schedulingInstructions)
                 {
                     var untyped = new List<ISchedulingInstruction>();
 
