@@ -120,14 +120,14 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
             {
                 foreach (var entry in schedulingInstructions)
                 {
-                    var untyped = new List<ISchedulingInstruction>();
+                    var clonedInstructions = new List<ISchedulingInstruction>();
 
                     foreach (var instruction in entry.Value)
                     {
-                        untyped.Add(instruction.Clone());
+                        clonedInstructions.Add(instruction.Clone());
                     }
 
-                    other.Add(entry.Key, untyped);
+                    other.Add(entry.Key, clonedInstructions);
                 }
             }
         }
