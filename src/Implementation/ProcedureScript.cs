@@ -72,11 +72,11 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
                 throw new System.InvalidOperationException("Cannot print unparsed scripts. Call Parse() first.");
             }
 
-            var stringBuilder = new StringWriter(CultureInfo.InvariantCulture);
-            var printer = new PrinterVisitor(stringBuilder);
+            var stringWriter = new StringWriter(CultureInfo.InvariantCulture);
+            var printer = new PrinterVisitor(stringWriter);
             var rootNode = ParsedScript.SyntaxTree.Root;
             rootNode.Visit(printer, null);
-            return stringBuilder.ToString();
+            return stringWriter.ToString();
         }
     }
 }
