@@ -22,8 +22,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
         {
             Context.MachineAccess.ExecuteActivityAsync(session, Activity);
 
-            var log = string.Format("Invoke({0})", this);
-            Context.ExecutionLogger.Debug(log);
+            Context.ExecutionLogger.Debug(string.Format("Invoke({0})", this));
         }
     }
 }

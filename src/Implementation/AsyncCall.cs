@@ -61,8 +61,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
         {
             if (TriggerSignal == null)
             {
-                var currentTime = DateTime.Now;
-                DueTime = currentTime.AddSeconds(Time.ValueSI);
+                DueTime = DateTime.Now.AddSeconds(Time.ValueSI);
             }
             else
             {

@@ -27,8 +27,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
                 Context.ExecutionLogger.Status(StatusMessage.Message);
             }
 
-            var log = string.Format("Invoke({0})", this);
-            Context.ExecutionLogger.Debug(log);
+            Context.ExecutionLogger.Debug(string.Format("Invoke({0})", this));
         }
     }
 }

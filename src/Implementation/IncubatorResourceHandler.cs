@@ -192,8 +192,7 @@ namespace Telbezo.Palplus.SampleLibrary.Implementation
             if (!availableIncubators.ContainsKey(incubatorObjectId))
                 throw new PalOperationFailedException("Passed ObjectID is not of an Incubator");
 
-            var result = reservedPositions.FirstOrDefault(p => p.ObjectId == incubatorObjectId && p.Position == position);
-            return result != null;
+            return reservedPositions.FirstOrDefault(p => p.ObjectId == incubatorObjectId && p.Position == position) != null;
         }
 
         /// <summary>
