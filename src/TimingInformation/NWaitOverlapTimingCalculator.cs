@@ -198,8 +198,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
                 }
                 else if (instruction is SchedulerDirectiveInstruction)
                 {
-                    var directive = instruction as SchedulerDirectiveInstruction;
-                    HandleSchedulerDirectiveInstruction(directive, ref currentTime);
+                    HandleSchedulerDirectiveInstruction(instruction as SchedulerDirectiveInstruction, ref currentTime);
                 }
 
                 // last tracks only overlap tokens, so activities and parsing between them do not
@@ -268,8 +267,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
                 {
                     if (consolidatedTiming != null)
                     {
-                        var schedulingBlockInstruction = new SchedulingBlockInstruction(consolidatedInstructions) { TimingInfo = consolidatedTiming };
-                        result.Add(schedulingBlockInstruction);
+                        result.Add(new SchedulingBlockInstruction(consolidatedInstructions) { TimingInfo = consolidatedTiming });
                     }
                     result.Add(instruction);
 
@@ -314,7 +312,6 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
 
                 if (instruction is SchedulingBlockInstruction)
                 {
-                    var schedulerInstruction = instruction as SchedulingBlockInstruction;
                     var schedulingBlockInstruction = (SchedulingBlockInstruction)instruction;
 
                     var actionblockType = ActionBlockType.PutIncubator;
@@ -336,7 +333,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
                     actionBlock.StartTimeOffsetVariableNames.AddRange(instructions.GetWaitOverlapsBefore(schedulingBlockInstruction).ToArray().GetDurationParamNames());
                     // Keyed by actionBlocks.Count before the Add, which is this block's index in
                     // the result.
-                    context.Add(actionBlocks.Count, schedulerInstruction.Children);
+                    context.Add(actionBlocks.Count, schedulingBlockInstruction.Children);
 
                     actionBlocks.Add(actionBlock);
                 }
