@@ -227,7 +227,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
             TimingInfo consolidatedTiming = null;
             List<ISchedulingInstruction> consolidatedInstructions = null;
             var parsingTime = 0;
-            var first = false;
+            var firstBlockSeen = false;
 
             foreach (var instruction in instructions)
             {
@@ -250,14 +250,14 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
                     var duration = instruction.TimingInfo.Duration;
 
                     // FYI: This matches the (timing) semantic of the parser.
-                    if (!first)
+                    if (!firstBlockSeen)
                     {
                         // The first block starts at 0 and absorbs the parsing time: parse 2, then
-                        // an activity at 2 lasting 5, gives StartTime 0 and Duration 7. first is
+                        // an activity at 2 lasting 5, gives StartTime 0 and Duration 7. firstBlockSeen is
                         // never reset.
                         consolidatedTiming.StartTime = 0;
                         consolidatedTiming.Duration += parsingTime;
-                        first = true;
+                        firstBlockSeen = true;
                     }
 
                     consolidatedTiming.Duration += duration;
@@ -461,7 +461,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
             // already carry a TimingInfo, whose duration counts toward the directive without
             // moving the clock.
             var innerTime = 0;
-            var tmpTime = currentTime;
+            var startTime = currentTime;
             foreach (var child in instruction.Children)
             {
                 if (child is ActivityInstruction)
@@ -471,7 +471,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
                 innerTime += child.TimingInfo.Duration;
             }
 
-            instruction.TimingInfo = new TimingInfo { StartTime = tmpTime, Duration = innerTime };
+            instruction.TimingInfo = new TimingInfo { StartTime = startTime, Duration = innerTime };
         }
 
         private static void HandleChangeLiquidInstruction(ChangeLiquidInstruction instruction, ref int currentTime)
