@@ -568,8 +568,8 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
 
         case CollectionChangeAction.Refresh:
           scheduledActionBlocks.Clear();
-          foreach (var job2 in jobs)
-            scheduledActionBlocks.AddRange(job2.ActionBlocks);
+          foreach (var listedJob in jobs)
+            scheduledActionBlocks.AddRange(listedJob.ActionBlocks);
 
           break;
       }
@@ -624,10 +624,10 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
       if (secondFirstRobotOne == null)
         return false;
 
-      var secondJobBaseShift = secondFirstRobotOne.AssociatedJob.StartTime + secondFirstRobotOne.StartTime;
-      var firstJobBaseShift = firstLastRobotOne.AssociatedJob.StartTime + firstLastRobotOne.EndTime;
+      var secondRobotStartTime = secondFirstRobotOne.AssociatedJob.StartTime + secondFirstRobotOne.StartTime;
+      var firstRobotEndTime = firstLastRobotOne.AssociatedJob.StartTime + firstLastRobotOne.EndTime;
 
-      return secondJobBaseShift >= firstJobBaseShift && secondJobBaseShift < first.EndTime;
+      return secondRobotStartTime >= firstRobotEndTime && secondRobotStartTime < first.EndTime;
     }
 
     /// <summary>
@@ -655,12 +655,12 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
       if (secondRobotOne == null)
         return false;
 
-      var firstOneStartTime = secondRobotOne.AssociatedJob.StartTime + secondRobotOne.StartTime;
-      var firstOneEndTime = secondRobotOne.AssociatedJob.StartTime + secondRobotOne.EndTime;
-      var secondOneStartTime = firstRobotOne.AssociatedJob.StartTime + firstRobotOne.EndTime;
-      var lastOneStartTime = lastRobotOne.AssociatedJob.StartTime + lastRobotOne.StartTime;
+      var nestedStartTime = secondRobotOne.AssociatedJob.StartTime + secondRobotOne.StartTime;
+      var nestedEndTime = secondRobotOne.AssociatedJob.StartTime + secondRobotOne.EndTime;
+      var firstRobotEndTime = firstRobotOne.AssociatedJob.StartTime + firstRobotOne.EndTime;
+      var lastRobotStartTime = lastRobotOne.AssociatedJob.StartTime + lastRobotOne.StartTime;
 
-      return firstOneStartTime >= secondOneStartTime && firstOneEndTime <= lastOneStartTime;
+      return nestedStartTime >= firstRobotEndTime && nestedEndTime <= lastRobotStartTime;
     }
 
     /// <summary>
