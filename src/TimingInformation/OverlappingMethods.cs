@@ -119,14 +119,14 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
             foreach (Resource resource in resourceList)
             {
                 int index = 0;
-                TimeSlices[] array = new TimeSlices[resource.AvailableTimeSlots.Count];
+                TimeSlices[] copies = new TimeSlices[resource.AvailableTimeSlots.Count];
                 foreach (TimeSlices item in resource.AvailableTimeSlots.TimeSlices)
                 {
                     // Cloned because FindNextFreeTimeSlot carves blocks out of these slices.
-                    array[index] = (TimeSlices)item.Clone();
+                    copies[index] = (TimeSlices)item.Clone();
                     index++;
                 }
-                resourceTimeslots.Add(resource, array);
+                resourceTimeslots.Add(resource, copies);
             }
 
             foreach (ActionBlock actionBlock in job.ActionBlocks)
@@ -149,9 +149,9 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
 
                 // Delay of this block, e.g. job start 100, block offset 20, placed at 150 gives
                 // 30.
-                int apply = timedActionBlock.StartTime - job.StartTime - actionBlock.StartTime;
+                int delay = timedActionBlock.StartTime - job.StartTime - actionBlock.StartTime;
 
-                maxShift = (apply > maxShift) ? apply : maxShift;
+                maxShift = (delay > maxShift) ? delay : maxShift;
             }
 
             return maxShift;
@@ -165,7 +165,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
         /// <returns></returns>
         static int FindNextFreeTimeSlot(ref TimeSlices[] availableTimeSlices, ref TimeSlice timeSlice)
         {
-            int selItem = -1;
+            int selected = -1;
 
             for (int i = 0; i < availableTimeSlices.Length; i++)
             {
@@ -202,12 +202,12 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
             }
 
             // No free slot found
-            if (selItem == -1)
+            if (selected == -1)
             {
-                selItem = ShiftToNextFreeTimeSlot(ref availableTimeSlices, ref timeSlice);
+                selected = ShiftToNextFreeTimeSlot(ref availableTimeSlices, ref timeSlice);
             }
 
-            return selItem;
+            return selected;
         }
 
         /// <summary>
@@ -217,7 +217,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
         /// </summary>
         static int ShiftToNextFreeTimeSlot(ref TimeSlices[] availableTimeSlices, ref TimeSlice timeSlice)
         {
-            int selItem = -1;
+            int selected = -1;
             int shift = int.MaxValue;
 
             for (int i = 0; i < availableTimeSlices.Length; i++)
@@ -226,11 +226,11 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
                 {
                     if (item.StartTime >= timeSlice.StartTime && item.Duration >= timeSlice.Duration)
                     {
-                        int apply = item.StartTime - timeSlice.StartTime;
-                        if (apply <= shift)
+                        int delay = item.StartTime - timeSlice.StartTime;
+                        if (delay <= shift)
                         {
-                            shift = apply;
-                            selItem = i;
+                            shift = delay;
+                            selected = i;
 
                             // Only the first qualifying slice of each list is looked at.
                             break;
@@ -241,7 +241,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
 
             timeSlice.StartTime = timeSlice.StartTime + shift;
 
-            return selItem;
+            return selected;
         }
         #endregion private methods
     }
