@@ -147,7 +147,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
         /// </summary>
         public int FindNextFreeTimeSlot(ref TimeSlice timeSlice)
         {
-            int selItem = -1;
+            int selected = -1;
 
             lock (syncObject)
             {
@@ -163,12 +163,12 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
                 }
 
                 // No free slot found
-                if (selItem == -1)
+                if (selected == -1)
                 {
-                    selItem = ShiftToNextFreeTimeSlot(ref timeSlice);
+                    selected = ShiftToNextFreeTimeSlot(ref timeSlice);
                 }
             }
-            return selItem;
+            return selected;
         }
 
         #region private methods
@@ -181,7 +181,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
         int FitTimeSlice(TimeSlices list, TimeSlice timeslice)
         {
             int selected = -1;
-            TimeSlice shiftedItem = null;
+            TimeSlice emptiedItem = null;
 
             foreach (TimeSlice item in list)
             {
@@ -210,7 +210,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
                     }
                     if (item.Duration == 0)
                     {
-                        shiftedItem = item;
+                        emptiedItem = item;
                     }
 
                     selected = this.timeSlices.IndexOf(list);
@@ -218,9 +218,9 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
                     break;
                 }
             }
-            if (shiftedItem != null)
+            if (emptiedItem != null)
             {
-                list.Remove(shiftedItem);
+                list.Remove(emptiedItem);
             }
             return selected;
         }
@@ -236,10 +236,10 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
                 {
                     if (item.StartTime >= timeSlice.StartTime && item.Duration >= timeSlice.Duration)
                     {
-                        int apply = item.StartTime - timeSlice.StartTime;
-                        if (apply <= shift)
+                        int delay = item.StartTime - timeSlice.StartTime;
+                        if (delay <= shift)
                         {
-                            shift = apply;
+                            shift = delay;
                             selected = i;
 
                             break;
