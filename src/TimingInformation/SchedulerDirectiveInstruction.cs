@@ -66,9 +66,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
       }
 
       // The expression is shared with the clone, not copied.
-      var clone = new SchedulerDirectiveInstruction(Expression, Name, clonedChildren) { TimingInfo = timingInformation };
-
-      return clone;
+      return new SchedulerDirectiveInstruction(Expression, Name, clonedChildren) { TimingInfo = timingInformation };
     }
   }
 }

@@ -94,9 +94,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
         timingInformation.Duration += scheduledInstruction.TimingInfo.Duration;
       }
 
-      var clone = new SchedulingBlockInstruction(clonedChildren, Name)  { TimingInfo = timingInformation };
-
-      return clone;
+      return new SchedulingBlockInstruction(clonedChildren, Name)  { TimingInfo = timingInformation };
     }
   }
 }
