@@ -410,7 +410,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
         public event IntegerPropertyChangedEventHandler StartTimePropertyChanged;
         #endregion
 
-        #region taken from ActionBlockOld
+        #region Instructions and property notification
 
         /// <summary>
         /// Gets the instructions that must be written to the scheduler.
