@@ -198,8 +198,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
                 }
                 else if (instruction is SchedulerDirectiveInstruction)
                 {
-                    var directive = instruction as SchedulerDirectiveInstruction;
-                    HandleSchedulerDirectiveInstruction(directive, ref currentTime);
+                    HandleSchedulerDirectiveInstruction(instruction as SchedulerDirectiveInstruction, ref currentTime);
                 }
 
                 // last tracks only overlap tokens, so activities and parsing between them do not
@@ -228,7 +227,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
             TimingInfo consolidatedTiming = null;
             List<ISchedulingInstruction> consolidatedInstructions = null;
             var parsingTime = 0;
-            var first = false;
+            var firstBlockSeen = false;
 
             foreach (var instruction in instructions)
             {
@@ -251,14 +250,14 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
                     var duration = instruction.TimingInfo.Duration;
 
                     // FYI: This matches the (timing) semantic of the parser.
-                    if (!first)
+                    if (!firstBlockSeen)
                     {
                         // The first block starts at 0 and absorbs the parsing time: parse 2, then
-                        // an activity at 2 lasting 5, gives StartTime 0 and Duration 7. first is
+                        // an activity at 2 lasting 5, gives StartTime 0 and Duration 7. firstBlockSeen is
                         // never reset.
                         consolidatedTiming.StartTime = 0;
                         consolidatedTiming.Duration += parsingTime;
-                        first = true;
+                        firstBlockSeen = true;
                     }
 
                     consolidatedTiming.Duration += duration;
@@ -268,8 +267,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
                 {
                     if (consolidatedTiming != null)
                     {
-                        var schedulingBlockInstruction = new SchedulingBlockInstruction(consolidatedInstructions) { TimingInfo = consolidatedTiming };
-                        result.Add(schedulingBlockInstruction);
+                        result.Add(new SchedulingBlockInstruction(consolidatedInstructions) { TimingInfo = consolidatedTiming });
                     }
                     result.Add(instruction);
 
@@ -314,7 +312,6 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
 
                 if (instruction is SchedulingBlockInstruction)
                 {
-                    var schedulerInstruction = instruction as SchedulingBlockInstruction;
                     var schedulingBlockInstruction = (SchedulingBlockInstruction)instruction;
 
                     var actionblockType = ActionBlockType.PutIncubator;
@@ -336,7 +333,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
                     actionBlock.StartTimeOffsetVariableNames.AddRange(instructions.GetWaitOverlapsBefore(schedulingBlockInstruction).ToArray().GetDurationParamNames());
                     // Keyed by actionBlocks.Count before the Add, which is this block's index in
                     // the result.
-                    context.Add(actionBlocks.Count, schedulerInstruction.Children);
+                    context.Add(actionBlocks.Count, schedulingBlockInstruction.Children);
 
                     actionBlocks.Add(actionBlock);
                 }
@@ -464,7 +461,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
             // already carry a TimingInfo, whose duration counts toward the directive without
             // moving the clock.
             var innerTime = 0;
-            var tmpTime = currentTime;
+            var startTime = currentTime;
             foreach (var child in instruction.Children)
             {
                 if (child is ActivityInstruction)
@@ -474,7 +471,7 @@ namespace Telbezo.Palplus.SampleLibrary.TimingInformation
                 innerTime += child.TimingInfo.Duration;
             }
 
-            instruction.TimingInfo = new TimingInfo { StartTime = tmpTime, Duration = innerTime };
+            instruction.TimingInfo = new TimingInfo { StartTime = startTime, Duration = innerTime };
         }
 
         private static void HandleChangeLiquidInstruction(ChangeLiquidInstruction instruction, ref int currentTime)
