@@ -231,13 +231,13 @@ namespace Telbezo.Palplus.SampleLibrary
                 throw new ArgumentNullException("clientId");
             }
 
-            var cnt = CdsReadyController.Instance();
+            var cdsReadyController = CdsReadyController.Instance();
             // Rechecks after each change notification, because a change need not mean this client
             // became ready. There is no timeout: this returns only once the client is ready, or on
             // an exception.
-            while (!cnt.IsCdsReady(clientId))
+            while (!cdsReadyController.IsCdsReady(clientId))
             {
-                cnt.WaitForChangeOfCdsReady();
+                cdsReadyController.WaitForChangeOfCdsReady();
             }
         }
 
