@@ -38,7 +38,7 @@ namespace Telbezo.Palplus.SampleLibrary
                 .ToList();
             // The hash covers method parameters and script data only. Sample parameter values do
             // not change it.
-            var methodNameHash = HashValueCalculation
+            var methodHash = HashValueCalculation
                 .ComputeHash(scriptParameters, ScriptDefinition.ScriptSource.GetHashableData());
             
             var sampleParameters = SampleDefinition.ParameterDescriptions
@@ -47,7 +47,7 @@ namespace Telbezo.Palplus.SampleLibrary
                 .ToList();
 
             return new Sample(sampleId, displayName, ScriptDefinition.ScriptSource,
-                MethodDefinition.MethodName, methodNameHash,
+                MethodDefinition.MethodName, methodHash,
                 scriptParameters, sampleParameters,
                 Equals(ScriptDefinition.ReturnValue, null) ? ScriptReturnValueType.None :
                     ScriptReturnValueType.Create(ScriptDefinition.ReturnValue.BaseType),
