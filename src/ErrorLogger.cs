@@ -233,10 +233,9 @@ namespace Telbezo.Palplus.SampleLibrary
         private static string ToHumanReadable(ParserErrorCode code)
         {
             var sb = new StringBuilder();
-            string str = code.ToString();
             // '\0' is not lowercase, so the first character never gets a leading space.
             var prev = '\0';
-            foreach (char letter in str)
+            foreach (char letter in code.ToString())
             {
                 // A space and a lowercase letter are inserted only where a lowercase letter is
                 // followed by an uppercase one. "GrammarTableNotLoaded" becomes "Grammar table not
