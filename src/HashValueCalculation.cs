@@ -79,7 +79,7 @@ namespace Telbezo.Palplus.SampleLibrary
         public static string ComputeHash(IEnumerable<KeyValuePair<string, object>> parameters,
             byte[] scriptData)
         {
-            using var hash = _ComputeParamsHash(parameters);
+            using var hash = BeginParamsHash(parameters);
 
             // TransformFinalBlock must run before Hash can be read. A null scriptData throws here.
             hash.TransformFinalBlock(scriptData, 0, scriptData.Length);
@@ -93,13 +93,13 @@ namespace Telbezo.Palplus.SampleLibrary
         /// <returns>The resulting hash code as base64 string.</returns>
         public static string ComputeHash(IEnumerable<KeyValuePair<string, object>> parameters)
         {
-            using var hash = _ComputeParamsHash(parameters);
+            using var hash = BeginParamsHash(parameters);
             // An empty final block is still required to finish the hash.
             hash.TransformFinalBlock(new byte[0], 0, 0);
             return Convert.ToBase64String(hash.Hash);
         }
 
-        private static HashAlgorithm _ComputeParamsHash(IEnumerable<KeyValuePair<string, object>> parameters)
+        private static HashAlgorithm BeginParamsHash(IEnumerable<KeyValuePair<string, object>> parameters)
         {
             var hash = new MD5CryptoServiceProvider();
 
