@@ -187,14 +187,14 @@ namespace Telbezo.Palplus.SampleLibrary
                 if (times.Keys.Contains(name + "1"))
                 {
                     var nameCounter = 1;
-                    string tmpName;
+                    string numberedName;
                     do
                     {
-                        tmpName = String.Format(CultureInfo.InvariantCulture, "{0}{1}", name, nameCounter);
+                        numberedName = String.Format(CultureInfo.InvariantCulture, "{0}{1}", name, nameCounter);
                         nameCounter++;
-                    } while (times.Keys.Contains(tmpName));
+                    } while (times.Keys.Contains(numberedName));
 
-                    name = tmpName;
+                    name = numberedName;
                 }
 
                 times.Add(name, time);
