@@ -496,10 +496,10 @@ namespace Telbezo.Palplus.SampleLibrary
             // still counts as removed.
             if (directoryInfo.GetFiles().GetLength(0) >= logsToKeep)
             {
-                IOrderedEnumerable<FileInfo> veryOldFiles = directoryInfo.GetFiles().OrderBy(p => p.CreationTime);
+                IOrderedEnumerable<FileInfo> filesOldestFirst = directoryInfo.GetFiles().OrderBy(p => p.CreationTime);
 
-                int numberOfVeryOldFiles = veryOldFiles.Count();
-                foreach (FileInfo file in veryOldFiles)
+                int remainingFileCount = filesOldestFirst.Count();
+                foreach (FileInfo file in filesOldestFirst)
                 {
                     try
                     {
@@ -509,8 +509,8 @@ namespace Telbezo.Palplus.SampleLibrary
                     {
                         //Ignore
                     }
-                    numberOfVeryOldFiles--;
-                    if (numberOfVeryOldFiles < logsToKeep)
+                    remainingFileCount--;
+                    if (remainingFileCount < logsToKeep)
                     {
                         break;
                     }
